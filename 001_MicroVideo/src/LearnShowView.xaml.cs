@@ -1,0 +1,62 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using ZalneNix.ServiceReferenceMv;
+using ZalneNix;
+
+namespace MicroVideo
+{
+    /// <summary>
+    /// LearnShowView.xaml 的交互逻辑
+    /// </summary>
+    public partial class LearnShowView : Window
+    {
+        public View_Course_ResourceLearn CurrentItem { get; set; }
+        public LearnShowView()
+        {
+            InitializeComponent();
+
+            this.Loaded += new RoutedEventHandler(LearnShowView_Loaded);
+            this.Closed += new EventHandler(LearnShowView_Closed);
+
+            webBrowser1.LoadCompleted += new System.Windows.Navigation.LoadCompletedEventHandler(WebBrowser1_LoadCompleted);
+
+            Utility.SuppressScriptErrors(webBrowser1, true);
+        }
+
+        private bool LearnShowView_oncontextmenu()
+        {
+            return false;
+        }
+        void LearnShowView_Closed(object sender, EventArgs e)
+        {
+            webBrowser1.Dispose();
+        }
+
+        void LearnShowView_Loaded(object sender, RoutedEventArgs e)
+        {
+            AppSettings _setting = new AppSettings();
+            string _domain = _setting.Domain;
+
+            LoginInfoSettings loginInfo = new LoginInfoSettings();
+            loginInfo.Read();
+
+            if (!string.IsNullOrEmpty(loginInfo.Domain))
+            {
+                _domain = loginInfo.Domain;
+            }
+
+            if (this.CurrentItem != null)
+            {
+                string str = string.Format("http://{0}/account/LoginForToken?token={1}&returnUrl={2}", _domain, UpdaterUtility.GetLoginToken(), string.Format("/learn/preview/{0}", CurrentItem.ResLearnId));
+                webBrowser1.Navigate(str);
+                Title = CurrentItem.HeadTitle + string.Format(" - [{0}]", Title); 
+            }
+            else
+            {
+                webBrowser1.Navigate("about:blank");
+            }
+        }
+
+    }
+}

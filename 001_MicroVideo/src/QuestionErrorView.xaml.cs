@@ -1,0 +1,50 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace MicroVideo
+{
+    /// <summary>
+    /// QuestionErrorView.xaml 的交互逻辑
+    /// </summary>
+    public partial class QuestionErrorView : Window
+    {
+        public QuestionErrorView()
+        {
+            InitializeComponent();
+
+            this.Loaded += new RoutedEventHandler(QuestionErrorView_Loaded);
+            this.Closed += new EventHandler(QuestionErrorView_Closed);
+
+            webBrowser1.LoadCompleted += new System.Windows.Navigation.LoadCompletedEventHandler(WebBrowser1_LoadCompleted);
+
+            Utility.SuppressScriptErrors(webBrowser1, true);
+        }
+        private bool QuestionErrorView_oncontextmenu()
+        {
+            return false;
+        }
+        void QuestionErrorView_Closed(object sender, EventArgs e)
+        {
+            webBrowser1.Dispose();
+        }
+
+        void QuestionErrorView_Loaded(object sender, RoutedEventArgs e)
+        {
+            AppSettings _setting = new AppSettings();
+            string _domain = _setting.Domain;
+
+            ZalneNix.LoginInfoSettings loginInfo = new ZalneNix.LoginInfoSettings();
+            loginInfo.Read();
+
+            if (!string.IsNullOrEmpty(loginInfo.Domain))
+            {
+                _domain = loginInfo.Domain;
+            }
+
+            string str = string.Format("http://{0}/QuestionError.html", _domain);
+            webBrowser1.Navigate(str);
+        }
+
+    }
+}
