@@ -11,6 +11,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using LanvorioHelperLibrary;
 using SettingsProviderNet;
+using SettingsProvider = SettingsProviderNet.SettingsProvider;
 using ZalneNix.ServiceReferenceMv;
 
 namespace ZalneNix

@@ -10,6 +10,7 @@ using System.Configuration;
 using System.ServiceModel;
 
 using BusyIndicator;
+using MicroVideo.ViewModels;
 
 namespace ZalneNix 
 {

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Web;
+using System.Xml.Serialization;
+using LanvorioHelperLibrary;
+using Xunit;
+using ZalneNix;
+
+namespace MicroVideo.Tests
+{
+    public class ZalneNixTests
+    {
+        public ZalneNixTests()
+        {
+            TestEnvironment.Init();
+        }
+
+        private static void SaveLogin(string domain, string userName, string password)
+        {
+            new LoginInfoSettings() { Domain = domain, UserName = userName, PassWord = password }.Save();
+        }
+
+        [Fact]
+        public void UpdateCheckReadsVersionAndDownloadFileFromTheServer()
+        {
+            int port = TestEnvironment.FreePort();
+            SaveLogin("127.0.0.1:" + port, "teacher", "");
+            using (TestEnvironment.Serve(port, "/updater/AutoUpdaterInfo.Xml",
+                "<?xml version=\"1.0\"?><AutoUpdater><Version>2.5.0.1</Version><DownloadFile>MicroVideo.zip</DownloadFile></AutoUpdater>"))
+            {
+                Assert.Equal("2.5.0.1", AddInUtility.RemoteVersion());
+                Assert.Equal(string.Format("http://127.0.0.1:{0}/updater/MicroVideo.zip", port), AddInUtility.DownloadFileUrl());
+            }
+            // Nothing listens any more: both answer empty.
+            Assert.Equal("", AddInUtility.RemoteVersion());
+            Assert.Equal("", AddInUtility.DownloadFileUrl());
+        }
+
+        [Fact]
+        public void LoginTokenCarriesTheEncryptedUserName()
+        {
+            var des = new DESEncrypt();
+            SaveLogin("portal.example", "teacher1", des.EncryptString("secret"));
+
+            string xml = Encoding.UTF8.GetString(Convert.FromBase64String(HttpUtility.UrlDecode(AddInUtility.GetLoginToken())));
+            var info = (LoginInfo)new XmlSerializer(typeof(LoginInfo)).Deserialize(new StringReader(xml));
+
+            Assert.Equal("teacher1", des.DecryptString(info.UserName));
+            Assert.Equal("secret", des.DecryptString(info.Password));
+        }
+
+        [Fact]
+        public void LoginInfoSettingsSaveThenRead()
+        {
+            var settings = new LoginInfoSettings();
+            settings.Read();
+            Assert.Equal("", settings.Domain);
+            Assert.Equal("", settings.UserName);
+            Assert.Equal("", settings.PassWord);
+
+            SaveLogin("127.0.0.1:8080", "teacher2", "pw");
+            settings.Read();
+            Assert.Equal("127.0.0.1:8080", settings.Domain);
+            Assert.Equal("teacher2", settings.UserName);
+            Assert.Equal("pw", settings.PassWord);
+        }
+
+        [Fact]
+        public void SizesAndShortDomains()
+        {
+            Assert.Equal("1024.00 Bytes", AddInUtility.FileSizeString(1024));
+            Assert.Equal("1.50 KB", AddInUtility.FileSizeString(1536));
+            Assert.Equal("2.00 MB", AddInUtility.FileSizeString(2L * 1024 * 1024));
+            Assert.Equal("3.00 GB", AddInUtility.FileSizeString(3L * 1024 * 1024 * 1024));
+
+            Assert.Equal("learn.example", AddInUtility.GetShortDomain("http://learn.example/"));
+            Assert.Equal("learn.example:81", AddInUtility.GetShortDomain("learn.example:81"));
+        }
+    }
+}
