@@ -1,0 +1,310 @@
+// Stand-in for Microsoft Expression Encoder (no longer available). Encoding hands on to ffmpeg
+// (found on PATH): a media item is measured with ffprobe, and a job encodes each item to WMV at
+// its preset's size and bit rate. Devices and screen capture are a plain stand-in: no devices are
+// found, and a screen capture job records nothing but reports that it finished when stopped.
+using System;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using Microsoft.Expression.Encoder.Devices;
+using Microsoft.Expression.Encoder.Profiles;
+
+namespace Microsoft.Expression.Encoder
+{
+    public class InvalidMediaFileException : Exception
+    {
+        public InvalidMediaFileException(string message) : base(message)
+        {
+        }
+    }
+
+    public enum VideoResizeMode { Stretch, Letterbox }
+
+    public class MediaItem
+    {
+        /// <summary>Reads the video size and duration; a file that is not media throws InvalidMediaFileException.</summary>
+        public MediaItem(string fileName)
+        {
+            SourceFileName = fileName;
+            string error;
+            string[] values = Ffmpeg.Run("ffprobe", string.Format("-v error -select_streams v:0 -show_entries stream=width,height:format=duration -of default=noprint_wrappers=1:nokey=1 \"{0}\"", fileName), null, out error)
+                .Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+            int width, height;
+            double seconds;
+            if (values.Length < 3 || !int.TryParse(values[0], out width) || !int.TryParse(values[1], out height)
+                || !double.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+            {
+                throw new InvalidMediaFileException(string.Format("“{0}”不是可以编码的媒体文件。{1}", Path.GetFileName(fileName), error.Trim()));
+            }
+            OriginalVideoSize = new Size(width, height);
+            FileDuration = TimeSpan.FromSeconds(seconds);
+            VideoResizeMode = VideoResizeMode.Letterbox;
+        }
+
+        public string SourceFileName { get; private set; }
+        public Size OriginalVideoSize { get; private set; }
+        public TimeSpan FileDuration { get; private set; }
+        public VideoResizeMode VideoResizeMode { get; set; }
+        public Preset Preset { get; private set; }
+
+        public void ApplyPreset(Preset preset)
+        {
+            Preset = preset;
+        }
+    }
+
+    public class EncodeProgressEventArgs : EventArgs
+    {
+        /// <summary>0 to 100 over all the job's items.</summary>
+        public double Progress { get; internal set; }
+        /// <summary>Set by a handler to stop the job.</summary>
+        public bool Cancel { get; set; }
+    }
+
+    public class EncodeCompletedEventArgs : EventArgs
+    {
+        /// <summary>True when a handler of EncodeProgress stopped the job.</summary>
+        public bool Cancel { get; internal set; }
+    }
+
+    public class Job : IDisposable
+    {
+        public Job()
+        {
+            MediaItems = new Collection<MediaItem>();
+        }
+
+        public Collection<MediaItem> MediaItems { get; private set; }
+        public string OutputDirectory { get; set; }
+        public bool CreateSubfolder { get; set; }
+        public string DefaultMediaOutputFileName { get; set; }
+
+        public event EventHandler<EncodeProgressEventArgs> EncodeProgress;
+        public event EventHandler<EncodeCompletedEventArgs> EncodeCompleted;
+
+        /// <summary>Encodes the items one after the other; an ffmpeg failure throws with its message.</summary>
+        public void Encode()
+        {
+            bool canceled = false;
+            for (int i = 0; i < MediaItems.Count && !canceled; i++)
+            {
+                MediaItem item = MediaItems[i];
+                string name = DefaultMediaOutputFileName ?? Path.GetFileNameWithoutExtension(item.SourceFileName) + ".wmv";
+                string folder = CreateSubfolder ? Path.Combine(OutputDirectory, Path.GetFileNameWithoutExtension(item.SourceFileName)) : OutputDirectory;
+                Directory.CreateDirectory(folder);
+
+                Preset preset = item.Preset ?? Presets.VC1512kDSLVBR;
+                string scale = item.VideoResizeMode == VideoResizeMode.Letterbox
+                    ? string.Format("scale={0}:{1}:force_original_aspect_ratio=decrease:force_divisible_by=2,pad={0}:{1}:(ow-iw)/2:(oh-ih)/2", preset.Width, preset.Height)
+                    : string.Format("scale={0}:{1}", preset.Width, preset.Height);
+                string arguments = string.Format("-y -v error -nostats -progress pipe:1 -i \"{0}\" -vf \"{1}\" -c:v wmv2 -b:v {2}k -c:a wmav2 -b:a 128k \"{3}\"",
+                    item.SourceFileName, scale, preset.VideoBitrate, Path.Combine(folder, name));
+
+                int index = i;
+                string error;
+                int exitCode;
+                Ffmpeg.Run("ffmpeg", arguments, line =>
+                {
+                    long microseconds;
+                    if (!line.StartsWith("out_time_us=") || !long.TryParse(line.Substring("out_time_us=".Length), out microseconds)) return true;
+                    double part = item.FileDuration.TotalSeconds > 0 ? Math.Min(1.0, microseconds / 1e6 / item.FileDuration.TotalSeconds) : 0;
+                    EncodeProgressEventArgs args = new EncodeProgressEventArgs() { Progress = (index + part) * 100.0 / MediaItems.Count };
+                    if (EncodeProgress != null) EncodeProgress(this, args);
+                    canceled = args.Cancel;
+                    return !canceled;
+                }, out error, out exitCode);
+                if (exitCode != 0 && !canceled)
+                {
+                    throw new InvalidOperationException(error.Trim());
+                }
+            }
+            if (EncodeCompleted != null) EncodeCompleted(this, new EncodeCompletedEventArgs() { Cancel = canceled });
+        }
+
+        public void Dispose()
+        {
+            MediaItems.Clear();
+        }
+    }
+
+    /// <summary>Runs ffmpeg or ffprobe from PATH.</summary>
+    internal static class Ffmpeg
+    {
+        internal static string Run(string program, string arguments, Func<string, bool> onLine, out string error, out int exitCode)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(program, arguments)
+            {
+                UseShellExecute = false,
+                CreateNoWindow = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                StandardOutputEncoding = Encoding.UTF8,
+                StandardErrorEncoding = Encoding.UTF8
+            };
+            StringBuilder output = new StringBuilder(), errors = new StringBuilder();
+            try
+            {
+                using (Process process = Process.Start(info))
+                {
+                    process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (errors) errors.AppendLine(e.Data); };
+                    process.BeginErrorReadLine();
+                    string line;
+                    while ((line = process.StandardOutput.ReadLine()) != null)
+                    {
+                        output.AppendLine(line);
+                        if (onLine != null && !onLine(line))
+                        {
+                            process.Kill();
+                            break;
+                        }
+                    }
+                    process.WaitForExit();
+                    exitCode = process.ExitCode;
+                }
+            }
+            catch (System.ComponentModel.Win32Exception ex)
+            {
+                errors.AppendLine(string.Format("找不到 {0}：{1}", program, ex.Message));
+                exitCode = -1;
+            }
+            lock (errors) error = errors.ToString();
+            return output.ToString();
+        }
+
+        internal static string Run(string program, string arguments, Func<string, bool> onLine, out string error)
+        {
+            int exitCode;
+            return Run(program, arguments, onLine, out error, out exitCode);
+        }
+    }
+}
+
+namespace Microsoft.Expression.Encoder.Profiles
+{
+    public class Preset
+    {
+        internal Preset(string name, int width, int height, int videoBitrate)
+        {
+            Name = name;
+            Width = width;
+            Height = height;
+            VideoBitrate = videoBitrate;
+        }
+
+        public string Name { get; private set; }
+        public int Width { get; private set; }
+        public int Height { get; private set; }
+        /// <summary>Kilobits per second.</summary>
+        public int VideoBitrate { get; private set; }
+    }
+
+    public static class Presets
+    {
+        public static readonly Preset VC1256kDSLVBR = new Preset("VC-1 256k DSL VBR", 320, 240, 256);
+        public static readonly Preset VC1512kDSLVBR = new Preset("VC-1 512k DSL VBR", 640, 480, 512);
+        public static readonly Preset VC1HD720pVBR = new Preset("VC-1 HD 720p VBR", 1280, 720, 4000);
+        public static readonly Preset VC1HD1080pVBR = new Preset("VC-1 HD 1080p VBR", 1920, 1080, 8000);
+        public static readonly Preset VC1Xbox360HD720p = new Preset("VC-1 Xbox 360 HD 720p", 1280, 720, 6000);
+        public static readonly Preset VC1Xbox360HD1080p = new Preset("VC-1 Xbox 360 HD 1080p", 1920, 1080, 10000);
+    }
+
+    /// <summary>Windows Media output; the job always writes WMV.</summary>
+    public class WindowsMediaOutputFormat
+    {
+    }
+}
+
+namespace Microsoft.Expression.Encoder.Devices
+{
+    public enum EncoderDeviceType { Audio, Video }
+
+    public class EncoderDevice
+    {
+        public EncoderDevice(string name, EncoderDeviceType category)
+        {
+            Name = name;
+            Category = category;
+        }
+
+        public string Name { get; private set; }
+        public EncoderDeviceType Category { get; private set; }
+    }
+
+    public static class EncoderDevices
+    {
+        /// <summary>The devices of a type: none are found here.</summary>
+        public static Collection<EncoderDevice> FindDevices(EncoderDeviceType deviceType)
+        {
+            return new Collection<EncoderDevice>();
+        }
+    }
+}
+
+namespace Microsoft.Expression.Encoder.ScreenCapture
+{
+    public class ScreenCaptureEventArgs : EventArgs
+    {
+    }
+
+    /// <summary>Records nothing: Stop reports the capture finished, with no file written.</summary>
+    public class ScreenCaptureJob : IDisposable
+    {
+        public ScreenCaptureJob()
+        {
+            AudioDeviceSources = new Collection<EncoderDevice>();
+        }
+
+        public string OutputPath { get; set; }
+        public string OutputScreenCaptureFileName { get; set; }
+        public bool CaptureMouseCursor { get; set; }
+        public bool ShowFlashingBoundary { get; set; }
+        public Rectangle CaptureRectangle { get; set; }
+        public Collection<EncoderDevice> AudioDeviceSources { get; private set; }
+        public bool IsRunning { get; private set; }
+        public bool IsPaused { get; private set; }
+
+        public event EventHandler<ScreenCaptureEventArgs> ScreenCaptureFinished;
+
+        public void AddAudioDeviceSource(EncoderDevice device)
+        {
+            AudioDeviceSources.Add(device);
+        }
+
+        public void RemoveAudioDeviceSource(EncoderDevice device)
+        {
+            AudioDeviceSources.Remove(device);
+        }
+
+        public void Start()
+        {
+            IsRunning = true;
+            IsPaused = false;
+        }
+
+        public void Pause()
+        {
+            IsPaused = IsRunning;
+        }
+
+        public void Resume()
+        {
+            IsPaused = false;
+        }
+
+        public void Stop()
+        {
+            if (!IsRunning) return;
+            IsRunning = false;
+            IsPaused = false;
+            if (ScreenCaptureFinished != null) ScreenCaptureFinished(this, new ScreenCaptureEventArgs());
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+    }
+}
