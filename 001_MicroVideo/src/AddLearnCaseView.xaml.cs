@@ -11,7 +11,6 @@ using System.Threading;
 using LanvorioHelperLibrary;
 using ZalneNix;
 using Lanvorio.Office;
-using Lanretia.Wpf.Extensions;
 using ZalneNix.ServiceReferenceMv;
 using MicroVideo.Office;
 
@@ -471,7 +470,7 @@ namespace MicroVideo
 
                             strBodyHtml = mConver.TopicsHtml;
                             strDoc = mConver.DocHtml;
-                           IList<Lanvorio.Office.HtmlResource> list = mConver.Resources;
+                           IList<Lanvorio.Office.LearnResource> list = mConver.Resources;
                         }
                         catch (Exception ex2)
                         {

@@ -17,6 +17,8 @@ using System.Threading;
 
 
 
+using ZalneNix;
+
 namespace MicroVideo
 {
     /// <summary>

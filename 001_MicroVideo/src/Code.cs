@@ -492,6 +492,7 @@ namespace MicroVideo
                 }
                 if (IsMicrosoftEncoder)
                 {
+                    Job.ScreenCaptureFinished -= new EventHandler<ScreenCaptureEventArgs>(Job_ScreenCaptureFinished);
                     Job.ScreenCaptureFinished += new EventHandler<ScreenCaptureEventArgs>(Job_ScreenCaptureFinished);
 
                     if (!String.IsNullOrEmpty(outputPath))

@@ -13,14 +13,6 @@ using ZalneNix;
 using Lanvorio;
 using Lanvorio.Controls;
 using LanvorioHelperLibrary;
-using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Converters;
-using Xceed.Wpf.Toolkit.Core.Utilities;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using Xceed.Wpf.Toolkit.PropertyGrid.Converters;
-using Xceed.Wpf.Toolkit.Zoombox;
-using Xceed.Wpf.Toolkit.Core.Converters;
 
 namespace MicroVideo
 {

@@ -28,6 +28,18 @@ namespace MicroVideo
         {
             return false;
         }
+
+        /// <summary>
+        /// 网页载入后，右键菜单由 LearnShowView_oncontextmenu 屏蔽
+        /// </summary>
+        void WebBrowser1_LoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            MSHTML.HTMLDocumentEvents_Event document = webBrowser1.Document as MSHTML.HTMLDocumentEvents_Event;
+            if (document != null)
+            {
+                document.oncontextmenu += new MSHTML.HTMLDocumentEvents_oncontextmenuEventHandler(LearnShowView_oncontextmenu);
+            }
+        }
         void LearnShowView_Closed(object sender, EventArgs e)
         {
             webBrowser1.Dispose();

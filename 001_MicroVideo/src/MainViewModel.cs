@@ -9,12 +9,10 @@ using Microsoft.Expression.Encoder.Devices;
 using SimpleMvvmToolkit;
 using LanvorioHelperLibrary;
 using Lanvorio.Ffmpeg;
-using Xceed.Wpf.Toolkit;
 using System.Windows.Controls.Primitives;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Dynamic;
-using LanvorioHelperLibrary.Xml;
 
 namespace MicroVideo
 {

@@ -21,14 +21,6 @@ using System.Web;
 using Lanvorio;
 using Lanvorio.Controls;
 using LanvorioHelperLibrary;
-using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Converters;
-using Xceed.Wpf.Toolkit.Core.Utilities;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using Xceed.Wpf.Toolkit.PropertyGrid.Converters;
-using Xceed.Wpf.Toolkit.Zoombox;
-using Xceed.Wpf.Toolkit.Core.Converters;
 
 namespace MicroVideo
 {
@@ -170,8 +162,8 @@ namespace MicroVideo
             }
             screenData.OutputPath = mydir;
             screenData.MediaName = as1.MediaName;
-            screenData.DrawTypeTool = DrawType.Pointer;
-            screenData.DrawColorTool = DrawColor.Black;
+            screenData.DrawTypeTool = DrawType.none;
+            screenData.DrawColorTool = DrawColor.red;
             screenData.Opacity = 1.0;
             screenData.StopCapture += new EventHandler<CaptureEventArgs>(screenData_StopCapture);
             txtSelectDir.Text = screenData.OutputPath;

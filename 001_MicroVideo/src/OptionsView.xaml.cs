@@ -5,6 +5,8 @@ using System.Windows.Input;
 using Microsoft.Win32;
 
 
+using ZalneNix;
+
 namespace MicroVideo
 {
     /// <summary>

@@ -2,6 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
+using ZalneNix;
+
 namespace MicroVideo
 {
     /// <summary>
@@ -23,6 +25,18 @@ namespace MicroVideo
         private bool QuestionErrorView_oncontextmenu()
         {
             return false;
+        }
+
+        /// <summary>
+        /// 网页载入后，右键菜单由 QuestionErrorView_oncontextmenu 屏蔽
+        /// </summary>
+        void WebBrowser1_LoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            MSHTML.HTMLDocumentEvents_Event document = webBrowser1.Document as MSHTML.HTMLDocumentEvents_Event;
+            if (document != null)
+            {
+                document.oncontextmenu += new MSHTML.HTMLDocumentEvents_oncontextmenuEventHandler(QuestionErrorView_oncontextmenu);
+            }
         }
         void QuestionErrorView_Closed(object sender, EventArgs e)
         {

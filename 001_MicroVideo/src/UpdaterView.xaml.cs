@@ -1,4 +1,3 @@
-using MicroVideo.Model;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -18,6 +17,8 @@ using Ionic.Zip;
 using System.Configuration;
 using CustomControl;
 
+
+using ZalneNix;
 
 namespace MicroVideo
 {

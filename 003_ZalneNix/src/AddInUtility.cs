@@ -260,6 +260,176 @@ namespace ZalneNix
                 this["IsAutoCheckUpdate"] = value;
             }
         }   
+
+        /// <summary>
+        /// 录制视频的保存目录
+        /// </summary>
+        [UserScopedSetting()]
+        [DefaultSettingValueAttribute("")]
+        public string OutputPath
+        {
+            get
+            {
+                return this["OutputPath"].ToString();
+            }
+            set
+            {
+                this["OutputPath"] = value;
+            }
+        }
+
+        /// <summary>
+        /// 录制视频的文件名前缀
+        /// </summary>
+        [UserScopedSetting()]
+        [DefaultSettingValueAttribute("微课程")]
+        public string MediaName
+        {
+            get
+            {
+                return this["MediaName"].ToString();
+            }
+            set
+            {
+                this["MediaName"] = value;
+            }
+        }
+
+        /// <summary>
+        /// 1：使用 Microsoft Expression Encoder 录制和编码，否则用 ffmpeg
+        /// </summary>
+        [UserScopedSetting()]
+        [DefaultSettingValueAttribute("0")]
+        public string IsMicrosoftEncoder
+        {
+            get
+            {
+                return this["IsMicrosoftEncoder"].ToString();
+            }
+            set
+            {
+                this["IsMicrosoftEncoder"] = value;
+            }
+        }
+
+        /// <summary>
+        /// 1：关闭主窗口时提示已最小化到托盘
+        /// </summary>
+        [UserScopedSetting()]
+        [DefaultSettingValueAttribute("1")]
+        public string IsShowTrayIconMessage
+        {
+            get
+            {
+                return this["IsShowTrayIconMessage"].ToString();
+            }
+            set
+            {
+                this["IsShowTrayIconMessage"] = value;
+            }
+        }
+
+        /// <summary>
+        /// 停止录制的热键
+        /// </summary>
+        [UserScopedSetting()]
+        [DefaultSettingValueAttribute("Ctrl + F10")]
+        public string StopCaptureKey
+        {
+            get
+            {
+                return this["StopCaptureKey"].ToString();
+            }
+            set
+            {
+                this["StopCaptureKey"] = value;
+            }
+        }
+
+        /// <summary>
+        /// 暂停录制的热键
+        /// </summary>
+        [UserScopedSetting()]
+        [DefaultSettingValueAttribute("Ctrl + F9")]
+        public string PauseCaptureKey
+        {
+            get
+            {
+                return this["PauseCaptureKey"].ToString();
+            }
+            set
+            {
+                this["PauseCaptureKey"] = value;
+            }
+        }
+
+        /// <summary>
+        /// 开始绘图的热键
+        /// </summary>
+        [UserScopedSetting()]
+        [DefaultSettingValueAttribute("Ctrl + F7")]
+        public string StartDrawKey
+        {
+            get
+            {
+                return this["StartDrawKey"].ToString();
+            }
+            set
+            {
+                this["StartDrawKey"] = value;
+            }
+        }
+
+        /// <summary>
+        /// 停止绘图的热键
+        /// </summary>
+        [UserScopedSetting()]
+        [DefaultSettingValueAttribute("Ctrl + F8")]
+        public string StopDrawKey
+        {
+            get
+            {
+                return this["StopDrawKey"].ToString();
+            }
+            set
+            {
+                this["StopDrawKey"] = value;
+            }
+        }
+
+        /// <summary>
+        /// 下一页的热键
+        /// </summary>
+        [UserScopedSetting()]
+        [DefaultSettingValueAttribute("Ctrl + F12")]
+        public string NextVisualHostKey
+        {
+            get
+            {
+                return this["NextVisualHostKey"].ToString();
+            }
+            set
+            {
+                this["NextVisualHostKey"] = value;
+            }
+        }
+
+        /// <summary>
+        /// 上一页的热键
+        /// </summary>
+        [UserScopedSetting()]
+        [DefaultSettingValueAttribute("Ctrl + F11")]
+        public string PrevVisualHostKey
+        {
+            get
+            {
+                return this["PrevVisualHostKey"].ToString();
+            }
+            set
+            {
+                this["PrevVisualHostKey"] = value;
+            }
+        }
     }
 
     public class LoginInfoSettings

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
@@ -85,13 +84,13 @@ namespace Aspose.Words
                 {
                     HyperlinkRelationship target = link.Id == null || source == null ? null : source.HyperlinkRelationships.FirstOrDefault(h => h.Id == link.Id.Value);
                     string href = target != null ? target.Uri.OriginalString : "#" + (link.Anchor == null ? "" : link.Anchor.Value);
-                    html.AppendFormat("<a href=\"{0}\">", WebUtility.HtmlEncode(href));
+                    html.AppendFormat("<a href=\"{0}\">", Encode(href));
                     Inlines(html, link.ChildElements, source);
                     html.Append("</a>");
                 }
                 else if (bookmark != null)
                 {
-                    if (bookmark.Name != "_GoBack") html.AppendFormat("<a name=\"{0}\"></a>", WebUtility.HtmlEncode(bookmark.Name));
+                    if (bookmark.Name != "_GoBack") html.AppendFormat("<a name=\"{0}\"></a>", Encode(bookmark.Name));
                 }
                 else if (!(e is W.ParagraphProperties) && e.HasChildren)
                 {
@@ -107,7 +106,7 @@ namespace Aspose.Words
             html.Append(style.Length > 0 ? "<span style=\"" + style + "\">" : "<span>");
             foreach (OpenXmlElement e in run.ChildElements)
             {
-                if (e is W.Text) html.Append(WebUtility.HtmlEncode(((W.Text)e).Text));
+                if (e is W.Text) html.Append(Encode(((W.Text)e).Text));
                 else if (e is W.TabChar) html.Append("&#160;&#160;&#160;&#160;");
                 else if (e is W.Break || e is W.CarriageReturn) html.Append("<br />");
                 else
@@ -138,6 +137,12 @@ namespace Aspose.Words
                 if (!string.IsNullOrEmpty(font)) css.AppendFormat("font-family:'{0}';", font);
             }
             return css.ToString();
+        }
+
+        /// <summary>Markup characters only: other text stays as it is in UTF-8.</summary>
+        private static string Encode(string text)
+        {
+            return text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
         }
 
         private static bool On(W.OnOffType value)

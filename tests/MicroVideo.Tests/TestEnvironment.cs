@@ -17,6 +17,20 @@ namespace MicroVideo.Tests
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "MicroVideo.Tests", Guid.NewGuid().ToString("N"));
 
+        static TestEnvironment()
+        {
+            // MicroVideo.ThisGlobal also holds the program's WPF windows, whose types can't load
+            // under Mono. Touching the type once lets Mono set those members aside, so the code
+            // that uses its other members (the WCF client) can be compiled.
+            try
+            {
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::MicroVideo.ThisGlobal).TypeHandle);
+            }
+            catch (TypeLoadException)
+            {
+            }
+        }
+
         /// <summary>Each call starts with no saved settings.</summary>
         public static void Init()
         {

@@ -87,7 +87,7 @@ namespace MicroVideo.EncoderControl
         /// </summary>
         void _FileEncoder_EncoderErrorOccurred(object sender, EncoderErrorOccurredEventArgs e)
         {
-            UIDispatcher.BeginInvoke(new Action(() =>
+            UIDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 _FileEncoder = null;
                 ErrorMessage = e.ErrorMessage;
@@ -101,7 +101,7 @@ namespace MicroVideo.EncoderControl
         /// </summary>
         public void CancelEncoder()
         {
-            UIDispatcher.BeginInvoke(new Action(() =>
+            UIDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 if (_FileEncoder != null)
                 {
@@ -119,7 +119,7 @@ namespace MicroVideo.EncoderControl
 
         void _FileEncoder_EncoderProcessingStarted(object sender, System.EventArgs e)
         {
-            UIDispatcher.BeginInvoke(new Action(() =>
+            UIDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 State = Utility.FileStates.Processing;
             }));
@@ -131,7 +131,7 @@ namespace MicroVideo.EncoderControl
         /// </summary>
         void _FileEncoder_EncoderFinished(object sender, System.EventArgs e)
         {
-            UIDispatcher.BeginInvoke(new Action(() =>
+            UIDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 FileInfo outFile = new FileInfo(_FileEncoder.OutFile);
                 MediaFiles.Add(new MediaFile() { FileName = outFile.Name, FullFileName = outFile.FullName, FileSize = outFile.Length });
@@ -142,7 +142,7 @@ namespace MicroVideo.EncoderControl
 
         void _FileEncoder_EncoderCanceled(object sender, System.EventArgs e)
         {
-            UIDispatcher.BeginInvoke(new Action(() =>
+            UIDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 _FileEncoder = null;
                 State = Utility.FileStates.Canceled;
