@@ -407,7 +407,7 @@ namespace ZalneNix
                     }
                     // The "h=false" query is used only for this in-panel preview. The inserted
                     // links omit it.
-                    string url = string.Format("http://{0}/Home/Torsavio_AddIn_ShowOther/{1}?h=false", serverdomain, this.m_CurrentResource.ResourceId);
+                    string url = string.Format("http://{0}/Home/Twk_AddIn_ShowOther/{1}?h=false", serverdomain, this.m_CurrentResource.ResourceId);
 
 
                     this.MPlay.Visibility = System.Windows.Visibility.Hidden;
@@ -1126,12 +1126,12 @@ namespace ZalneNix
             {
 
                 //基础资源
-                url = string.Format("http://{0}/Home/Torsavio_AddIn_Play/{1}", serverdomain, m_CurrentResource.ResourceId);
+                url = string.Format("http://{0}/Home/Twk_AddIn_Play/{1}", serverdomain, m_CurrentResource.ResourceId);
             }
             else
             {
                 //其它资源
-                url = string.Format("http://{0}/Home/Torsavio_AddIn_ShowOther/{1}", serverdomain, m_CurrentResource.ResourceId);
+                url = string.Format("http://{0}/Home/Twk_AddIn_ShowOther/{1}", serverdomain, m_CurrentResource.ResourceId);
 
             }
 
@@ -1161,12 +1161,12 @@ namespace ZalneNix
             {
 
                 //基础资源
-                url = string.Format("http://{0}/Home/Torsavio_AddIn_Play/{1}", serverdomain, m_CurrentResource.ResourceId);
+                url = string.Format("http://{0}/Home/Twk_AddIn_Play/{1}", serverdomain, m_CurrentResource.ResourceId);
             }
             else
             {
                 //其它资源
-                url = string.Format("http://{0}/Home/Torsavio_AddIn_ShowOther/{1}", serverdomain, m_CurrentResource.ResourceId);
+                url = string.Format("http://{0}/Home/Twk_AddIn_ShowOther/{1}", serverdomain, m_CurrentResource.ResourceId);
 
             }
 

@@ -22,9 +22,11 @@ namespace MicroVideo.Tests
             // MicroVideo.ThisGlobal also holds the program's WPF windows, whose types can't load
             // under Mono. Touching the type once lets Mono set those members aside, so the code
             // that uses its other members (the WCF client) can be compiled.
+            // The type is looked up by name, so compiling this constructor does not load it.
             try
             {
-                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::MicroVideo.ThisGlobal).TypeHandle);
+                Type thisGlobal = typeof(global::MicroVideo.Utility).Assembly.GetType("MicroVideo.ThisGlobal");
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(thisGlobal.TypeHandle);
             }
             catch (TypeLoadException)
             {
