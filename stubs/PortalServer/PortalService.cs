@@ -10,7 +10,8 @@ using ZalneNix.ServiceReferenceMv;
 
 namespace PortalServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single, IncludeExceptionDetailInFaults = true)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single,
+        IncludeExceptionDetailInFaults = true, UseSynchronizationContext = false)]
     public class PortalService : IMyWcfService
     {
         private readonly PortalData data;
