@@ -22,6 +22,10 @@ namespace MicroVideo.Tests
         public AddInTests()
         {
             TestEnvironment.Init();
+            // Mono's HttpWebRequest waits synchronously on work posted to the calling thread's
+            // context; with the Windows Forms context of the add-in's forms on this thread, which
+            // nothing pumps here, the sign-in would never return.
+            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
             string seed = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.xml");
             portal = new PortalHost("127.0.0.1", port, seed, Path.Combine(TestEnvironment.Root, "upload"));
             ZalneNix.ThisGlobal.UserProFile = null;
