@@ -13,11 +13,10 @@ using LanvorioHelperLibrary;
 using System.ComponentModel;
 using System.ServiceModel;
 using System.Threading;
-
-
-
-
 using ZalneNix;
+
+
+
 
 namespace MicroVideo
 {

@@ -40,6 +40,7 @@ namespace MicroVideo
                 document.oncontextmenu += new MSHTML.HTMLDocumentEvents_oncontextmenuEventHandler(LearnShowView_oncontextmenu);
             }
         }
+
         void LearnShowView_Closed(object sender, EventArgs e)
         {
             webBrowser1.Dispose();

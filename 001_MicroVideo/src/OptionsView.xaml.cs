@@ -3,9 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
-
-
 using ZalneNix;
+
 
 namespace MicroVideo
 {

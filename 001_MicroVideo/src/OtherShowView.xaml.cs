@@ -39,6 +39,7 @@ namespace MicroVideo
                 document.oncontextmenu += new MSHTML.HTMLDocumentEvents_oncontextmenuEventHandler(OtherShowView_oncontextmenu);
             }
         }
+
         void OtherShowView_Closed(object sender, EventArgs e)
         {
             webBrowser1.Dispose();

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-
 using ZalneNix;
 
 namespace MicroVideo
@@ -38,6 +37,7 @@ namespace MicroVideo
                 document.oncontextmenu += new MSHTML.HTMLDocumentEvents_oncontextmenuEventHandler(QuestionErrorView_oncontextmenu);
             }
         }
+
         void QuestionErrorView_Closed(object sender, EventArgs e)
         {
             webBrowser1.Dispose();

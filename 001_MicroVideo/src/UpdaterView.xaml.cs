@@ -16,9 +16,8 @@ using System.Xaml;
 using Ionic.Zip;
 using System.Configuration;
 using CustomControl;
-
-
 using ZalneNix;
+
 
 namespace MicroVideo
 {
