@@ -19,6 +19,22 @@ namespace PortalServer
         public List<int> LearnCaseCourses { get; set; }
     }
 
+    /// <summary>A row of the School table.</summary>
+    public class School
+    {
+        public int SchoolId { get; set; }
+        public string SchoolKey { get; set; }
+        public string SchoolName { get; set; }
+        public string CountyKey { get; set; }
+    }
+
+    /// <summary>A row of Report_UserLimitCount: a teacher's own yearly limit of report certificates.</summary>
+    public class ReportLimit
+    {
+        public int UserId { get; set; }
+        public int LimitCount { get; set; }
+    }
+
     public class PortalData
     {
         public List<PortalUser> Users { get; set; }
@@ -29,6 +45,9 @@ namespace PortalServer
         public List<View_Course_ResourceOther> Others { get; set; }
         public List<view_Course_Resource_Question> Questions { get; set; }
         public List<view_Course_ResourceLearn_Question> LearnQuestions { get; set; }
+        public List<School> Schools { get; set; }
+        /// <summary>Teachers without a row here get the limit that the statement gives.</summary>
+        public List<ReportLimit> ReportLimits { get; set; }
 
         public static PortalData Load(string seedFile)
         {

@@ -1,5 +1,6 @@
 // Portal stand-in: hosts the WCF service at /WebServices/MyWcf.svc and, on the same address, the
-// web server's chunked upload (/Uploader/upload) and the uploaded files (/Upload/...).
+// web server's chunked upload (/Uploader/upload), the uploaded files (/Upload/...) and the update
+// files (/updater/..., from the folder "updater" beside the upload folder).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,10 +16,12 @@ namespace PortalServer
         private readonly ServiceHost host;
         private readonly HttpListener web = new HttpListener();
         private readonly string uploadDir;
+        private readonly string updaterDir;
 
         public PortalHost(string address, int port, string seedFile, string uploadDir)
         {
             this.uploadDir = Path.GetFullPath(uploadDir);
+            updaterDir = Path.Combine(Path.GetDirectoryName(this.uploadDir), "updater");
             string root = string.Format("http://{0}:{1}/", address, port);
 
             // The same quotas as the client's binding.
@@ -36,6 +39,7 @@ namespace PortalServer
             // prefixes do the same to share it.
             web.Prefixes.Add(string.Format("http://+:{0}/Uploader/", port));
             web.Prefixes.Add(string.Format("http://+:{0}/Upload/", port));
+            web.Prefixes.Add(string.Format("http://+:{0}/updater/", port));
             web.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
@@ -65,7 +69,10 @@ namespace PortalServer
                     }
                     else
                     {
-                        byte[] file = File.ReadAllBytes(LocalPath(Uri.UnescapeDataString(context.Request.Url.AbsolutePath.Substring("/Upload/".Length))));
+                        string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
+                        bool updater = path.StartsWith("/updater/");
+                        byte[] file = File.ReadAllBytes(LocalPath(updater ? updaterDir : uploadDir, path.Substring(updater ? "/updater/".Length : "/Upload/".Length)));
+                        context.Response.ContentLength64 = file.Length;
                         context.Response.OutputStream.Write(file, 0, file.Length);
                     }
                 }
@@ -95,7 +102,7 @@ namespace PortalServer
                     }
                 }
             }
-            string file = LocalPath(Encoding.Default.GetString(Convert.FromBase64String(form["fileinfo"])));
+            string file = LocalPath(uploadDir, Encoding.Default.GetString(Convert.FromBase64String(form["fileinfo"])));
             if (form["type"] == "1")
             {
                 File.Delete(file);
@@ -109,11 +116,11 @@ namespace PortalServer
             }
         }
 
-        /// <summary>A path under the upload folder; anything outside it is refused.</summary>
-        private string LocalPath(string relative)
+        /// <summary>A path under the folder; anything outside it is refused.</summary>
+        private static string LocalPath(string folder, string relative)
         {
-            string path = Path.GetFullPath(Path.Combine(uploadDir, relative.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar)));
-            if (!path.StartsWith(uploadDir + Path.DirectorySeparatorChar))
+            string path = Path.GetFullPath(Path.Combine(folder, relative.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar)));
+            if (!path.StartsWith(folder + Path.DirectorySeparatorChar))
             {
                 throw new UnauthorizedAccessException(relative);
             }

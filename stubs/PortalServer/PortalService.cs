@@ -1,8 +1,7 @@
 // Portal stand-in: answers the portal's WCF operations from the in-memory data. It checks the
-// message headers that AddInUtility.AddMessageHeader adds, and runs no SQL.
+// message headers that AddInUtility.AddMessageHeader adds; GetDataSet is in PortalSql.cs.
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.ServiceModel;
 using LanvorioHelperLibrary;
@@ -12,7 +11,7 @@ namespace PortalServer
 {
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Single,
         IncludeExceptionDetailInFaults = true, UseSynchronizationContext = false)]
-    public class PortalService : IMyWcfService
+    public partial class PortalService : IMyWcfService
     {
         private readonly PortalData data;
         private readonly Dictionary<string, byte[]> stored = new Dictionary<string, byte[]>();
@@ -353,14 +352,6 @@ namespace PortalServer
                     };
                 }).ToList();
             return Page(rows, pagesize, page, (r, count) => r.ReCount = count);
-        }
-
-        /// <summary>The stand-in has no database: the SQL is not run.</summary>
-        public DataSet GetDataSet(out string message, string sql)
-        {
-            CheckHeaders();
-            message = "门户替身服务器不执行 SQL 查询";
-            return new DataSet();
         }
 
         public bool Update_ResourceLearn_Res(long resLearnId)
