@@ -1,13 +1,15 @@
 // Stand-in for Microsoft Expression Encoder (no longer available). Encoding hands on to ffmpeg
 // (found on PATH): a media item is measured with ffprobe, and a job encodes each item to WMV at
-// its preset's size and bit rate. Devices and screen capture are a plain stand-in: no devices are
-// found, and a screen capture job records nothing but reports that it finished when stopped.
+// its preset's size and bit rate; a screen capture job records its rectangle with ffmpeg too. Devices
+// are a plain stand-in: none are found.
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Microsoft.Expression.Encoder.Devices;
 using Microsoft.Expression.Encoder.Profiles;
@@ -249,9 +251,17 @@ namespace Microsoft.Expression.Encoder.ScreenCapture
     {
     }
 
-    /// <summary>Records nothing: Stop reports the capture finished, with no file written.</summary>
+    /// <summary>
+    /// Records CaptureRectangle with ffmpeg (gdigrab on Windows, else x11grab on $DISPLAY) into
+    /// OutputScreenCaptureFileName, as Matroska whatever the file is named. Pause ends the part being
+    /// recorded and Resume starts the next; Stop ends ffmpeg with "q", joins the parts into the file and
+    /// then reports the capture finished.
+    /// </summary>
     public class ScreenCaptureJob : IDisposable
     {
+        private readonly List<string> parts = new List<string>();
+        private Process ffmpeg;
+
         public ScreenCaptureJob()
         {
             AudioDeviceSources = new Collection<EncoderDevice>();
@@ -280,26 +290,65 @@ namespace Microsoft.Expression.Encoder.ScreenCapture
 
         public void Start()
         {
+            if (IsRunning) return;
+            parts.Clear();
+            StartPart();
             IsRunning = true;
             IsPaused = false;
         }
 
         public void Pause()
         {
-            IsPaused = IsRunning;
+            if (!IsRunning || IsPaused) return;
+            StopPart();
+            IsPaused = true;
         }
 
         public void Resume()
         {
+            if (!IsPaused) return;
+            StartPart();
             IsPaused = false;
         }
 
         public void Stop()
         {
             if (!IsRunning) return;
+            if (!IsPaused) StopPart();
             IsRunning = false;
             IsPaused = false;
+
+            string list = OutputScreenCaptureFileName + ".txt";
+            File.WriteAllLines(list, parts.Where(File.Exists).Select(part => string.Format("file '{0}'", part.Replace("'", @"'\''"))));
+            string error;
+            Ffmpeg.Run("ffmpeg", string.Format("-y -v error -f concat -safe 0 -i \"{0}\" -c copy -f matroska \"{1}\"", list, OutputScreenCaptureFileName), null, out error);
+            File.Delete(list);
+            parts.ForEach(File.Delete);
             if (ScreenCaptureFinished != null) ScreenCaptureFinished(this, new ScreenCaptureEventArgs());
+        }
+
+        private void StartPart()
+        {
+            string part = string.Format("{0}.{1}.mkv", OutputScreenCaptureFileName, parts.Count);
+            Rectangle r = CaptureRectangle;
+            string input = Environment.OSVersion.Platform == PlatformID.Win32NT
+                ? string.Format("-f gdigrab -offset_x {0} -offset_y {1} -video_size {2}x{3} -i desktop", r.X, r.Y, r.Width, r.Height)
+                : string.Format("-f x11grab -video_size {2}x{3} -i {4}+{0},{1}", r.X, r.Y, r.Width, r.Height, Environment.GetEnvironmentVariable("DISPLAY"));
+            ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", string.Format("-y -v error -nostats -framerate 15 -draw_mouse {0} {1} -pix_fmt yuv420p -c:v libx264 -preset:v ultrafast -f matroska \"{2}\"",
+                CaptureMouseCursor ? 1 : 0, input, part)) { UseShellExecute = false, CreateNoWindow = true, RedirectStandardInput = true });
+            parts.Add(part);
+        }
+
+        /// <summary>Asks ffmpeg to finish the part ("q") and waits for it to close the file.</summary>
+        private void StopPart()
+        {
+            if (!ffmpeg.HasExited)
+            {
+                ffmpeg.StandardInput.Write("q");
+                ffmpeg.StandardInput.Close();
+            }
+            if (!ffmpeg.WaitForExit(10000)) ffmpeg.Kill();
+            ffmpeg.Dispose();
         }
 
         public void Dispose()
