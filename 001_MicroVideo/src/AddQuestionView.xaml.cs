@@ -264,10 +264,10 @@ namespace MicroVideo
                         chkAnswer3.IsChecked = false;
                         chkAnswer4.IsChecked = false;
                         var value = currentSelectQuestionFile.Answer;
-                        if ((value & 0xF) == 1) { chkAnswer1.IsChecked = true; }
-                        if ((value & 0xF) == 2) { chkAnswer2.IsChecked = true; }
-                        if ((value & 0xF) == 4) { chkAnswer3.IsChecked = true; }
-                        if ((value & 0xF) == 8) { chkAnswer4.IsChecked = true; }
+                        if ((value & 1) == 1) { chkAnswer1.IsChecked = true; }
+                        if ((value & 2) == 2) { chkAnswer2.IsChecked = true; }
+                        if ((value & 4) == 4) { chkAnswer3.IsChecked = true; }
+                        if ((value & 8) == 8) { chkAnswer4.IsChecked = true; }
                     }
                 }
             }

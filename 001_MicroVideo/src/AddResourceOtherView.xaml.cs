@@ -190,11 +190,11 @@ namespace MicroVideo
                 catch
                 {
                 }
+                DialogResult = true;
             }
 
             textMessage.Visibility = System.Windows.Visibility.Hidden;
             ProgressBar1.Visibility = System.Windows.Visibility.Hidden;
-            DialogResult = true;
         }
 
         

@@ -233,8 +233,9 @@ namespace MicroVideo {
             // ffmpeg.exe is expected in an ffmpeg folder under the application's base directory.
             ffmpegJob.FfmpegPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg\\ffmpeg.exe");
             // Probe run: only an input is given, so ffmpeg opens the target as a source and exits.
+            // A point with nothing published sends no data, so reads time out after 5 seconds.
             // The Exited handler below reads its message to decide whether the point is busy.
-            ffmpegJob.CmdArguments = string.Format("-i \"{0}\"", EscapeArgument(GetLiveServer()));
+            ffmpegJob.CmdArguments = string.Format("-rw_timeout 5000000 -i \"{0}\"", EscapeArgument(GetLiveServer()));
             ffmpegJob.Start();
             ffmpegJob.Exited += delegate(object s, ExitedEventArgs ee) {
                 try {
@@ -342,7 +343,8 @@ namespace MicroVideo {
                 }
             }
             else if (cboSource.SelectedIndex == 2) { // 视频文件
-                strSource = string.Format("-i \"{0}\"", EscapeArgument(txtFile.LongText));
+                // -re reads the file at its own frame rate, as a live stream goes out.
+                strSource = string.Format("-re -i \"{0}\"", EscapeArgument(txtFile.LongText));
             }
             else if (cboSource.SelectedIndex == 3) { // 网络直播
                 strSource = string.Format("-i \"{0}\"", EscapeArgument(txtUrl.LongText));

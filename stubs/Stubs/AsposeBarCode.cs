@@ -82,11 +82,6 @@ namespace Aspose.BarCodeRecognition
             return current != null;
         }
 
-        public string GetCodeText()
-        {
-            return current == null ? null : current.Text;
-        }
-
         /// <summary>The code's text in the system's default encoding.</summary>
         public byte[] GetCodeBytes()
         {

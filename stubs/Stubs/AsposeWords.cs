@@ -97,16 +97,10 @@ namespace Aspose.Words
         public virtual NodeCollection ChildNodes { get { return new NodeCollection(Children); } }
 
         public Node FirstChild { get { return ChildNodes.FirstOrDefault(); } }
-        public Node LastChild { get { return ChildNodes.LastOrDefault(); } }
 
         public Node AppendChild(Node node)
         {
             return InsertAt(Children.Count, node);
-        }
-
-        public Node PrependChild(Node node)
-        {
-            return InsertAt(0, node);
         }
 
         internal Node InsertAt(int index, Node node)
@@ -188,7 +182,6 @@ namespace Aspose.Words
 
         public Paragraph FirstParagraph { get { return Children.OfType<Paragraph>().FirstOrDefault(); } }
         public Paragraph LastParagraph { get { return Children.OfType<Paragraph>().LastOrDefault(); } }
-        public IEnumerable<Paragraph> Paragraphs { get { return Children.OfType<Paragraph>(); } }
     }
 
     /// <summary>A block of a body other than a paragraph, such as a table, kept whole.</summary>
@@ -522,12 +515,6 @@ namespace Aspose.Words
                 foreach (Node block in section.Body.Children) copy.Body.AppendChild(Block.Clone(block));
             }
             return copy;
-        }
-
-        public void Save(string fileName)
-        {
-            Save(fileName, fileName.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase) ? SaveFormat.Pdf
-                : fileName.EndsWith(".htm", StringComparison.OrdinalIgnoreCase) || fileName.EndsWith(".html", StringComparison.OrdinalIgnoreCase) ? SaveFormat.Html : SaveFormat.Docx);
         }
 
         public void Save(string fileName, SaveFormat saveFormat)

@@ -27,8 +27,6 @@ namespace Aspose.Words
             if (first != null) MoveTo(first);
         }
 
-        public Document Document { get { return document; } }
-
         /// <summary>Moves to the start of a paragraph, or to just before a node inside one.</summary>
         public void MoveTo(Node node)
         {
@@ -182,8 +180,6 @@ namespace Aspose.Words
             return document.Blocks.SelectMany(b => b.Element.Descendants<W.BookmarkStart>()).FirstOrDefault(s => s.Name == name);
         }
 
-        public string Name { get { return start.Name; } }
-
         /// <summary>What lies between the bookmark's start and its end in the same paragraph.</summary>
         private List<OpenXmlElement> Content
         {
@@ -234,8 +230,6 @@ namespace Aspose.Words.MailMerging
 
     public class ImageFieldMergingArgs : FieldMergingArgs
     {
-        /// <summary>Set by the callback to put that image in place of the field.</summary>
-        public string ImageFileName { get; set; }
     }
 
     public class MailMerge
@@ -324,8 +318,7 @@ namespace Aspose.Words.MailMerging
             {
                 string name = FieldName(field);
                 if (name == null) continue;
-                bool image = name.StartsWith("Image:");
-                string column = image ? name.Substring("Image:".Length) : name;
+                string column = name;
                 if (name.StartsWith("TableStart:") || name.StartsWith("TableEnd:"))
                 {
                     field.Remove();
@@ -335,20 +328,11 @@ namespace Aspose.Words.MailMerging
 
                 object value = data[column];
                 W.RunProperties format = field.Descendants<W.RunProperties>().FirstOrDefault();
-                if (image)
-                {
-                    ImageFieldMergingArgs args = new ImageFieldMergingArgs() { Document = document, TableName = table.TableName, FieldName = column, FieldValue = value };
-                    if (FieldMergingCallback != null) FieldMergingCallback.ImageFieldMerging(args);
-                    if (!string.IsNullOrEmpty(args.ImageFileName)) field.InsertBeforeSelf(Pictures.Run(document.Main, args.ImageFileName));
-                }
-                else
-                {
-                    FieldMergingArgs args = new FieldMergingArgs() { Document = document, TableName = table.TableName, FieldName = column, FieldValue = value };
-                    if (FieldMergingCallback != null) FieldMergingCallback.FieldMerging(args);
-                    W.Run run = new W.Run(OpenXmlText.Elements(args.Text ?? (value == DBNull.Value ? "" : Convert.ToString(value))));
-                    if (format != null) run.PrependChild(format.CloneNode(true));
-                    field.InsertBeforeSelf(run);
-                }
+                FieldMergingArgs args = new FieldMergingArgs() { Document = document, TableName = table.TableName, FieldName = column, FieldValue = value };
+                if (FieldMergingCallback != null) FieldMergingCallback.FieldMerging(args);
+                W.Run run = new W.Run(OpenXmlText.Elements(args.Text ?? (value == DBNull.Value ? "" : Convert.ToString(value))));
+                if (format != null) run.PrependChild(format.CloneNode(true));
+                field.InsertBeforeSelf(run);
                 field.Remove();
             }
         }

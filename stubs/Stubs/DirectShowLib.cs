@@ -12,11 +12,6 @@ namespace DirectShowLib
 
     public class DsDevice
     {
-        public DsDevice(string name)
-        {
-            Name = name;
-        }
-
         public string Name { get; private set; }
 
         /// <summary>The devices of a category: none.</summary>

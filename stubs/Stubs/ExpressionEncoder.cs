@@ -225,14 +225,12 @@ namespace Microsoft.Expression.Encoder.Devices
 
     public class EncoderDevice
     {
-        public EncoderDevice(string name, EncoderDeviceType category)
+        public EncoderDevice(string name)
         {
             Name = name;
-            Category = category;
         }
 
         public string Name { get; private set; }
-        public EncoderDeviceType Category { get; private set; }
     }
 
     public static class EncoderDevices

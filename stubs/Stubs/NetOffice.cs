@@ -23,20 +23,13 @@ namespace NetOffice.Tools
         void OnStartupComplete(ref Array custom);
     }
 
-    /// <summary>Name, description and load behaviour of a COM add-in, read when it is registered.</summary>
+    /// <summary>Name, description and load behaviour of a COM add-in, read by Word's registration; the stand-in keeps none.</summary>
     [AttributeUsage(AttributeTargets.Class)]
     public class COMAddinAttribute : Attribute
     {
         public COMAddinAttribute(string name, string description, int loadBehavior)
         {
-            Name = name;
-            Description = description;
-            LoadBehavior = loadBehavior;
         }
-
-        public string Name { get; private set; }
-        public string Description { get; private set; }
-        public int LoadBehavior { get; private set; }
     }
 }
 
@@ -87,14 +80,11 @@ namespace NetOffice.WordApi
         public Selection Selection { get; private set; }
         public Window ActiveWindow { get; private set; }
 
-        /// <summary>True once the application has been brought to the front.</summary>
-        public bool Active { get; private set; }
-
         public event Application_WindowBeforeRightClickEventHandler WindowBeforeRightClickEvent;
 
+        /// <summary>Brings Word to the front; the stand-in has no window to show.</summary>
         public void Activate()
         {
-            Active = true;
         }
 
         /// <summary>The user right-clicks in the document: the event is raised before the shortcut menu shows.</summary>
@@ -108,11 +98,9 @@ namespace NetOffice.WordApi
 
     public class Window
     {
-        public bool Active { get; private set; }
-
+        /// <summary>Brings the document window to the front; the stand-in has no window to show.</summary>
         public void Activate()
         {
-            Active = true;
         }
     }
 

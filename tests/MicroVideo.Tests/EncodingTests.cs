@@ -92,6 +92,27 @@ namespace MicroVideo.Tests
         }
 
         [Fact]
+        public void ClearingTheListWhileEncodingFreesItsSlot()
+        {
+            UserFile running = Pending(Media.Clip(dir, "long.avi", 120));
+            FileCollection files = new FileCollection() { EncoderMediaSize = "1080p" };
+            files.Add(running);
+            files.EncoderFiles();
+            Media.PumpUntil(() => running.State == Utility.FileStates.Encoding, 30);
+
+            // 刷新 clears the list while the file encodes; the next file must still get the slot.
+            files.Clear();
+            UserFile next = Pending(Media.Clip(dir, "next.avi", 1));
+            files.Add(next);
+            files.EncoderFiles();
+            Media.PumpUntil(() => next.IsCompleted, 120);
+            running.CancelEncoder();
+            Media.PumpUntil(() => running.IsCompleted, 120);
+
+            Assert.Equal(Utility.FileStates.Finished, next.State);
+        }
+
+        [Fact]
         public void FfmpegReportsErrorsWithItsMessage()
         {
             FfmpegBase ffmpeg = new FfmpegBase()

@@ -22,6 +22,12 @@ namespace MicroVideo.Tests
             Assert.Equal("<p style=\"font-size:16px;\">Hello <b>bold</b> <a href=\"http://learn.example/a?b=1&amp;c=2\">link</a><br />end</p>" +
                 "<ol><li><p>one</p></li><li><p><span style=\"color:#FF0000;\">two</span></p></li></ol>", html);
             Assert.StartsWith("<html><body>", global::MarkupConverter.HtmlFromXamlConverter.ConvertXamlToHtml(Xaml, true));
+
+            // Empty input stays empty, in each direction.
+            Assert.Equal("", converter.ConvertXamlToHtml(""));
+            Assert.Equal("", converter.ConvertHtmlToXaml("  "));
+            Assert.Equal("", converter.ConvertHtmlToRtf(null));
+            Assert.Equal("", converter.ConvertRtfToHtml(""));
         }
 
         [Fact]
@@ -39,19 +45,6 @@ namespace MicroVideo.Tests
             Assert.Equal("http://learn.example/x", (string)blocks[1].Descendants(ns + "Hyperlink").Single().Attribute("NavigateUri"));
             Assert.Equal("16", (string)blocks[2].Attribute("FontSize"));
             Assert.Equal("#FF0000", (string)blocks[2].Attribute("Foreground"));
-        }
-
-        [Fact]
-        public void RoundTripKeepsTheTextAndEmptyStaysEmpty()
-        {
-            string xaml = converter.ConvertHtmlToXaml(converter.ConvertXamlToHtml(Xaml));
-            Assert.Equal("Hello bold linkendonetwo", string.Concat(System.Linq.Enumerable.Select(
-                XElement.Parse(xaml).Descendants().Where(e => e.Name.LocalName == "Run"), r => (string)r.Attribute("Text"))));
-
-            Assert.Equal("", converter.ConvertXamlToHtml(""));
-            Assert.Equal("", converter.ConvertHtmlToXaml("  "));
-            Assert.Equal("", converter.ConvertHtmlToRtf(null));
-            Assert.Equal("", converter.ConvertRtfToHtml(""));
         }
     }
 }

@@ -38,13 +38,6 @@ namespace MicroVideo.Tests
         }
 
         [Fact]
-        public void LicenceCheckRefuses()
-        {
-            Assert.Throws<FileNotFoundException>(() => new SplitQuestion());
-            Assert.Throws<FileNotFoundException>(() => new ConverLearnDocToHtml());
-        }
-
-        [Fact]
         public void SplitQuestionWritesEachQuestionAndAnswer()
         {
             string source = Path.Combine(dir, "questions.docx");

@@ -39,6 +39,7 @@ namespace MicroVideo.Tests
             string config = Path.Combine(Root, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(config);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", config);
         }
 
         public static int FreePort()

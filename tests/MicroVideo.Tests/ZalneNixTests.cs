@@ -25,16 +25,19 @@ namespace MicroVideo.Tests
         public void UpdateCheckReadsVersionAndDownloadFileFromTheServer()
         {
             int port = TestEnvironment.FreePort();
-            SaveLogin("127.0.0.1:" + port, "teacher", "");
+            // MainWindow's check and UpdaterView read the domain from AppSettings.
+            AppSettings settings = new AppSettings();
+            settings.Domain = "127.0.0.1:" + port;
+            settings.Save();
             using (TestEnvironment.Serve(port, "/updater/AutoUpdaterInfo.Xml",
                 "<?xml version=\"1.0\"?><AutoUpdater><Version>2.5.0.1</Version><DownloadFile>MicroVideo.zip</DownloadFile></AutoUpdater>"))
             {
-                Assert.Equal("2.5.0.1", AddInUtility.RemoteVersion());
-                Assert.Equal(string.Format("http://127.0.0.1:{0}/updater/MicroVideo.zip", port), AddInUtility.DownloadFileUrl());
+                Assert.Equal("2.5.0.1", global::MicroVideo.UpdaterUtility.RemoteVersion());
+                Assert.Equal(string.Format("http://127.0.0.1:{0}/updater/MicroVideo.zip", port), global::MicroVideo.UpdaterUtility.DownloadFileUrl());
             }
             // Nothing listens any more: both answer empty.
-            Assert.Equal("", AddInUtility.RemoteVersion());
-            Assert.Equal("", AddInUtility.DownloadFileUrl());
+            Assert.Equal("", global::MicroVideo.UpdaterUtility.RemoteVersion());
+            Assert.Equal("", global::MicroVideo.UpdaterUtility.DownloadFileUrl());
         }
 
         [Fact]
@@ -48,22 +51,6 @@ namespace MicroVideo.Tests
 
             Assert.Equal("teacher1", des.DecryptString(info.UserName));
             Assert.Equal("secret", des.DecryptString(info.Password));
-        }
-
-        [Fact]
-        public void LoginInfoSettingsSaveThenRead()
-        {
-            var settings = new LoginInfoSettings();
-            settings.Read();
-            Assert.Equal("", settings.Domain);
-            Assert.Equal("", settings.UserName);
-            Assert.Equal("", settings.PassWord);
-
-            SaveLogin("127.0.0.1:8080", "teacher2", "pw");
-            settings.Read();
-            Assert.Equal("127.0.0.1:8080", settings.Domain);
-            Assert.Equal("teacher2", settings.UserName);
-            Assert.Equal("pw", settings.PassWord);
         }
 
         [Fact]

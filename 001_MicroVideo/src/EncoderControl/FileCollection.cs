@@ -96,8 +96,10 @@ namespace MicroVideo.EncoderControl
             {
                 PrepareItemForRemoval(item);
             }            
-            // Clearing is the only place the finished counter goes back to zero.
+            // Clearing is the only place the finished counter goes back to zero. The cleared files
+            // no longer report their end, so their encoder slots are freed here too.
             TotalEncoderFiles = 0;
+            _currentEncoder = 0;
             base.ClearItems();
         }
 
