@@ -54,12 +54,13 @@ namespace PortalServer
                 + string.Format(QuotedValue, "id") + @"[\s\S]*FROM School\s+WHERE \(SchoolKey = " + string.Format(QuotedValue, "school") + @"\)")).Success)
             {
                 int userId = int.Parse(m.Groups["user"].Value);
+                string id = Value(m, "id"), school = Value(m, "school");
                 ds.Tables.Add(Table(data.Resources.Where(r => r.UserId == userId && r.AudiResult).OrderBy(r => r.ResourceId)
                     .Select(r => new object[] { r.ResourceId, r.HeadTitle, r.CreateDate.ToString("yyyy.MM.dd"), r.SchoolParagraphName + "-" + r.CourseName, r.AppraisalResult }),
                     "ResourceId", typeof(long), "HeadTitle", typeof(string), "CreateDate", typeof(string), "CourseName", typeof(string), "AppraisalResult", typeof(string)));
-                ds.Tables.Add(Table(reports.Where(r => r.ReportID == Value(m, "id")).Select(r => new object[] { r.ReportID, r.UserId, r.CreateDate }),
+                ds.Tables.Add(Table(reports.Where(r => r.ReportID == id).Select(r => new object[] { r.ReportID, r.UserId, r.CreateDate }),
                     "ReportID", typeof(string), "UserId", typeof(int), "CreateDate", typeof(DateTime)));
-                ds.Tables.Add(Table(data.Schools.Where(x => x.SchoolKey == Value(m, "school")).Select(x => new object[] { x.SchoolId, x.SchoolKey, x.SchoolName, x.CountyKey }),
+                ds.Tables.Add(Table(data.Schools.Where(x => x.SchoolKey == school).Select(x => new object[] { x.SchoolId, x.SchoolKey, x.SchoolName, x.CountyKey }),
                     "SchoolId", typeof(int), "SchoolKey", typeof(string), "SchoolName", typeof(string), "CountyKey", typeof(string)));
             }
             else if ((m = Find(s, @"^\s*DELETE FROM Report_Data\s+WHERE \(ReportID = " + string.Format(QuotedValue, "id") + @"\)\s*$")).Success)
