@@ -351,6 +351,11 @@ namespace Twk_AddIn
                 binding.ReaderQuotas.MaxNameTableCharCount = 5242880;
 
                 EndpointAddress address = new EndpointAddress(new Uri(string.Format(@"http://{0}/WebServices/MyWcf.svc", ThisGlobal.Domain)));
+                // The client of an earlier attempt is let go before it is replaced.
+                if (ThisGlobal.WcfClient != null)
+                {
+                    ThisGlobal.WcfClient.Abort();
+                }
                 ThisGlobal.WcfClient = new MyWcfClient(binding, address);
                 using (System.ServiceModel.OperationContextScope scope = new OperationContextScope(ThisGlobal.WcfClient.InnerChannel))
                 {
@@ -386,8 +391,13 @@ namespace Twk_AddIn
                 this.login.ShowInTaskbar = false;
                 var mWindow = new NativeWindow();
                 mWindow.AssignHandle(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
-                this.login.ShowDialog(mWindow);
+                DialogResult result = this.login.ShowDialog(mWindow);
                 mWindow.ReleaseHandle();
+                // Cancelled: no new sign-in with the same credentials.
+                if (result != DialogResult.OK)
+                {
+                    return;
+                }
                 this.LoginAccount += login_LoginAccount;
                 this.LoginCancel += login_LoginCancel;
                 this.LoginIn();
