@@ -491,7 +491,8 @@ namespace ZalneNix
                 System.Windows.Controls.TreeViewItem parentContainer = (System.Windows.Controls.TreeViewItem)parentItemContainerGenerator.ContainerFromItem(curChildItem);
                 if (parentContainer == null)
                 {
-                    return null;
+                    // Not generated (collapsed or virtualized): the next sibling may still hold it.
+                    continue;
                 }
                 System.Windows.Controls.TreeViewItem containerThatWeNeed = (System.Windows.Controls.TreeViewItem)parentContainer.ItemContainerGenerator.ContainerFromItem(item);
                 if (containerThatWeNeed != null)
@@ -514,8 +515,10 @@ namespace ZalneNix
 
         public static System.Object ItemFromContainer(this System.Windows.Controls.TreeView treeView, System.Windows.Controls.TreeViewItem container)
         {
-            System.Windows.Controls.TreeViewItem item = (System.Windows.Controls.TreeViewItem)treeView.ItemContainerGenerator.ItemFromContainer(container);
-            if ((item != null))
+            // The item is the bound data object (a TreeViewItem only in an unbound tree);
+            // UnsetValue means the container is not among these items.
+            System.Object item = treeView.ItemContainerGenerator.ItemFromContainer(container);
+            if ((item != null) && item != System.Windows.DependencyProperty.UnsetValue)
             {
                 return item;
             }
@@ -530,14 +533,18 @@ namespace ZalneNix
             foreach (object curChildItem in itemCollection)
             {
                 System.Windows.Controls.TreeViewItem parentContainer = (System.Windows.Controls.TreeViewItem)parentItemContainerGenerator.ContainerFromItem(curChildItem);
-                System.Windows.Controls.TreeViewItem containerThatWeNeed = (System.Windows.Controls.TreeViewItem)parentContainer.ItemContainerGenerator.ItemFromContainer(container);
-                if (containerThatWeNeed != null)
+                if (parentContainer == null)
+                {
+                    continue;
+                }
+                System.Object containerThatWeNeed = parentContainer.ItemContainerGenerator.ItemFromContainer(container);
+                if (containerThatWeNeed != null && containerThatWeNeed != System.Windows.DependencyProperty.UnsetValue)
                 {
                     return containerThatWeNeed;
                 }
                 else
                 {
-                    System.Windows.Controls.TreeViewItem childitem = ItemFromContainer(parentContainer.ItemContainerGenerator, parentContainer.Items, container) as System.Windows.Controls.TreeViewItem;
+                    System.Object childitem = ItemFromContainer(parentContainer.ItemContainerGenerator, parentContainer.Items, container);
                     if (childitem != null)
                     {
                         return childitem;

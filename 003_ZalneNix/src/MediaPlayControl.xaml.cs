@@ -305,6 +305,8 @@ namespace ZalneNix
             {
                 return;
             }
+            // This plays on: a preview pause left from an earlier Open must not stop it.
+            isFirstPlay = false;
             myMediaElement.Visibility = System.Windows.Visibility.Hidden;
             myWaitGrid.Visibility = Visibility.Visible;
             myErrorMessage.Inlines.Clear();
@@ -320,12 +322,17 @@ namespace ZalneNix
                 myMediaElement.Play();
                 dTimer.IsEnabled = true;
                 btnPlayImage.Source = new BitmapImage(new Uri("/ZalneNix;component/Resources/Media/mediapause.png", UriKind.Relative));
-                // fileName must be absolute. A relative path makes UriKind.Absolute throw, the
-                // exception is swallowed, and the wait indicator stays visible.
+                // fileName must be absolute. A relative path makes UriKind.Absolute throw; the
+                // message then shows in place of the wait indicator, as in MediaFailed.
                 myMediaElement.Source = new Uri(fileName, System.UriKind.Absolute);
             }
-            catch
+            catch (Exception ex)
             {
+                Stop();
+                myErrorMessage.Inlines.Add(ex.Message);
+                myErrorMessage.Visibility = Visibility.Visible;
+                myWait.Visibility = Visibility.Hidden;
+                return;
             }
             myMediaElement.Play();
             dTimer.IsEnabled = true;

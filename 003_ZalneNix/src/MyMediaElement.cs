@@ -8,24 +8,13 @@ namespace ZalneNix
     internal class MyMediaElement : MediaElement
     {
         /// <summary>
-        /// DoublePosition is the playback position in milliseconds.
+        /// DoublePosition is the playback position in milliseconds. Setting it seeks; it is not
+        /// coerced, as coercing to the current Position discarded every seek.
         /// </summary>
         public static readonly DependencyProperty DoublePositionProperty;
         static MyMediaElement()
         {
-            DoublePositionProperty = DependencyProperty.Register("DoublePosition", typeof(double), typeof(MyMediaElement), new FrameworkPropertyMetadata(DoublePositionChangeCallback, DoublePositionCoerceValueValue));
-        }
-
-        private static object DoublePositionCoerceValueValue(DependencyObject d, object baseValue)
-        {
-            // Coercion replaces every incoming value with the element's current Position in
-            // milliseconds.
-            MyMediaElement myme = d as MyMediaElement;
-            if (myme != null)
-            {
-                return myme.Position.TotalMilliseconds;
-            }
-            return baseValue;
+            DoublePositionProperty = DependencyProperty.Register("DoublePosition", typeof(double), typeof(MyMediaElement), new FrameworkPropertyMetadata(DoublePositionChangeCallback));
         }
 
         private static void DoublePositionChangeCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -356,6 +356,7 @@ namespace ZalneNix
                 }
 
                 this.m_CurrentResource = e.AddedItems[0] as View_Resource;
+                View_Resource selected = this.m_CurrentResource;
 
                 if (this.m_CurrentResource == null)
                 {
@@ -379,10 +380,12 @@ namespace ZalneNix
                                        string _mediaUrl = ThisGlobal.WcfClient.EndGetResourceMediaUrl(ar);
                                        Dispatcher.BeginInvoke(new Action(() =>
                                        {
-                                            // Opened on the UI thread. If the user has picked
-                                            // another item before this reply arrives, the older
-                                            // URL can still be opened.
-                                            this.MPlay.Open(_mediaUrl);
+                                            // Opened on the UI thread, only if no other item has
+                                            // been picked before this reply arrived.
+                                            if (selected == this.m_CurrentResource)
+                                            {
+                                                this.MPlay.Open(_mediaUrl);
+                                            }
                                        }));
 
                                    }
@@ -616,9 +619,9 @@ namespace ZalneNix
                 this.MPlay.Open("");
 
 
-                // A fresh collection is made for every query and filled on the worker thread.
-                // BindData binds whichever collection is current when it runs.
-                m_View_Resources = new View_ResourceCollection();
+                // A fresh collection is made for every query and filled on the worker thread. It is
+                // bound only if no later query has replaced it by then.
+                View_ResourceCollection resources = m_View_Resources = new View_ResourceCollection();
 
                 if (userId >= 0)
                 {
@@ -635,13 +638,15 @@ namespace ZalneNix
                                 try
                                 {
                                     ServiceReferenceMv.View_Resource[] reslabs = ThisGlobal.WcfClient.EndGetResource_SearchABCD(ar);
+                                    // No rows give no total.
+                                    long count = 0;
 
 
                                     foreach (ServiceReferenceMv.View_Resource v in reslabs)
                                     {
                                         // Each row carries the total match count, so the last
                                         // row's ReCount becomes the total used for paging.
-                                        recordCount = v.ReCount;
+                                        count = v.ReCount;
                                         View_Resource resLab = new View_Resource()
                                         {
                                             CourseId = v.CourseId,
@@ -668,13 +673,18 @@ namespace ZalneNix
                                             AppraisalResult = v.AppraisalResult
                                         };
 
-                                        m_View_Resources.Add(resLab);
+                                        resources.Add(resLab);
 
                                     }
 
                                     Dispatcher.BeginInvoke(new Action(() =>
                                     {
-                                        BindData();
+                                        // Only the newest query is shown, with its own total.
+                                        if (resources == m_View_Resources)
+                                        {
+                                            recordCount = count;
+                                            BindData();
+                                        }
                                     }));
 
                                 }
@@ -700,12 +710,13 @@ namespace ZalneNix
                                 try
                                 {
                                     ServiceReferenceMv.View_Course_Resource[] reslabs = ThisGlobal.WcfClient.EndGetResourceForUser(ar);
+                                    long count = 0;
 
                                     foreach (ServiceReferenceMv.View_Course_Resource v in reslabs)
                                     {
                                         // A zero count makes BindData show no page links for this
                                         // list.
-                                        recordCount = 0;
+                                        count = 0;
 
                                         View_Resource resLab = new View_Resource()
                                         {
@@ -733,13 +744,18 @@ namespace ZalneNix
                                             AudiResultString = v.AudiResult == true ? "通过" : "不通过"
                                         };
 
-                                        m_View_Resources.Add(resLab);
+                                        resources.Add(resLab);
 
                                     }
 
                                     Dispatcher.BeginInvoke(new Action(() =>
                                     {
-                                        BindData();
+                                        // Only the newest query is shown, with its own total.
+                                        if (resources == m_View_Resources)
+                                        {
+                                            recordCount = count;
+                                            BindData();
+                                        }
                                     }));
                                 }
                                 catch (Exception ex)
@@ -780,7 +796,7 @@ namespace ZalneNix
                 this.MPlay.Open("");
 
 
-                m_View_Resources = new View_ResourceCollection();
+                View_ResourceCollection resources = m_View_Resources = new View_ResourceCollection();
                 // Set before the call so that selection and insert code treat these rows as
                 // "other" resources.
                 this.ResLb = 2;
@@ -795,12 +811,13 @@ namespace ZalneNix
                         try
                         {
                             ServiceReferenceMv.View_ResourceOther[] reslabs = ThisGlobal.WcfClient.EndGetResourceOther_Search(ar);
+                            long count = 0;
 
 
 
                             foreach (ServiceReferenceMv.View_ResourceOther v in reslabs)
                             {
-                                recordCount = v.ReCount;
+                                count = v.ReCount;
 
                                 View_Resource resLab = new View_Resource()
                                 {
@@ -828,13 +845,17 @@ namespace ZalneNix
                                     AppraisalResult = ""
                                 };
 
-                                m_View_Resources.Add(resLab);
+                                resources.Add(resLab);
 
                             }
 
                             Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                BindData();
+                                if (resources == m_View_Resources)
+                                {
+                                    recordCount = count;
+                                    BindData();
+                                }
                             }));
                         }
                         catch
