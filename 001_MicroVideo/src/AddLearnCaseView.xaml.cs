@@ -164,9 +164,9 @@ namespace MicroVideo
         {
             // The resource upload must run first: it replaces View_Course_ResourceLearn_Current
             // with the server's record, and every question below is attached to that record's
-            // ResLearnId. UploadQuestion runs whatever UploadResourceLearn returned.
+            // ResLearnId. UploadQuestion runs only after UploadResourceLearn succeeded.
             bool _isUp = UploadResourceLearn();
-            bool _isUp1 = UploadQuestion();
+            bool _isUp1 = _isUp && UploadQuestion();
 
 
             // All work after the uploads goes back to the UI thread. Setting DialogResult closes
@@ -197,7 +197,12 @@ namespace MicroVideo
                         }
 
                     }
-                    catch { }
+                    catch
+                    {
+                        // With no record (a failed first upload) the call above throws; the user
+                        // can still try again.
+                        this.btnOk.IsEnabled = true;
+                    }
 
                     #endregion
 
@@ -410,8 +415,8 @@ namespace MicroVideo
             AppSettings appSetting = new AppSettings();
 
             ZalneNix.ServiceReferenceMv.Course_ResourceLearn_Upload course_ResourceLearn_Upload = new Course_ResourceLearn_Upload();
-            // ResLearnId stays 0 for a new resource. Only Window_Loaded copies it from an existing
-            // one.
+            // ResLearnId stays 0 for a new resource. Window_Loaded copies it from an existing one,
+            // and a successful upload below from the new record, so a second click updates it.
             course_ResourceLearn_Upload.ResLearnId = ResLearnId;
 
             course_ResourceLearn_Upload.TocId = tocId;
@@ -502,6 +507,7 @@ namespace MicroVideo
 
                     if (View_Course_ResourceLearn_Current != null)
                     {
+                        this.ResLearnId = View_Course_ResourceLearn_Current.ResLearnId;
 
                         #region 防止OPatch原片过大不被WCF接收=>采用协议方式传送
                         if (!string.IsNullOrEmpty(m_MediaFile) && File.Exists(m_MediaFile))
@@ -597,12 +603,14 @@ namespace MicroVideo
 
                             ZalneNix.AddInUtility.AddMessageHeader();
 
+                            // The loop goes on before the queued update runs, so it gets its own copy.
+                            int shown = _i;
                             this.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                textMessage.Text = string.Format("正在上传题目... （{0} / {1}）", _i, _count);
+                                textMessage.Text = string.Format("正在上传题目... （{0} / {1}）", shown, _count);
                                 // Integer percentage. With 3 questions the bar shows 33, 66, then
                                 // 100.
-                                ProgressBar1.Value = (_i) * 100 / _count;
+                                ProgressBar1.Value = (shown) * 100 / _count;
                             }));
                             // A QuestionID of 0 or less marks a question not yet on the server. It
                             // is inserted, and the id the service returns keys its file columns.
@@ -619,6 +627,10 @@ namespace MicroVideo
                                 // call or of the scope reaches the outer catch, ending the loop
                                 // with false.
                                 long questionId = ThisGlobal.WcfClient.UploadQuestionLearn(course_OConResourceLearn_Question_Insert);
+                                // Kept, so a second upload after a failure updates this question
+                                // instead of inserting it again.
+                                qFile.QuestionID = questionId;
+                                qFile.Lb = 1;
                                 try
                                 {
                                     byte[] _bytesH = File.ReadAllBytes(qFile.HtmlFile);

@@ -150,6 +150,8 @@ namespace MicroVideo
 
         void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // Another document can be picked once this split has ended.
+            btnBrowseFile.IsEnabled = true;
             // The progress display is reset and hidden only after a run that was neither cancelled
             // nor faulted.
             if (!e.Cancelled && e.Error == null)
@@ -180,7 +182,9 @@ namespace MicroVideo
                 ProgressBar1.Value = 0;
                 ProgressBar1.Maximum = 100;
                 message = "正在读取分析文档...";
-                // RunWorkerAsync throws if the worker is still busy with an earlier import.
+                // The button stays disabled until bw_RunWorkerCompleted, as RunWorkerAsync throws
+                // while the worker is still busy with an earlier import.
+                btnBrowseFile.IsEnabled = false;
                 bw.RunWorkerAsync(txtFile.LongText);
             }
 
@@ -409,9 +413,10 @@ namespace MicroVideo
                             license.SetLicense("Aspose.Total.lic");
 
                             Aspose.Words.Document doc = new Aspose.Words.Document(_docFile);
-                            // The HTML name is built from QuestionFileId. For example, an id of 12
-                            // gives page12_ans.html.
-                            string _HtmlFile = System.IO.Path.Combine(tempDir, string.Format("page{0}_ans.html", currentSelectQuestionFile.QuestionFileId));
+                            // The HTML name is built from QuestionFileId and a new GUID, as the
+                            // questions split from one document share their QuestionFileId. For
+                            // example, an id of 12 gives page12_<guid>_ans.html.
+                            string _HtmlFile = System.IO.Path.Combine(tempDir, string.Format("page{0}_{1}_ans.html", currentSelectQuestionFile.QuestionFileId, Guid.NewGuid().ToString("N")));
                             Aspose.Words.Saving.HtmlSaveOptions opt = new Aspose.Words.Saving.HtmlSaveOptions();
                             // Omitting headers and footers, inlining CSS and embedding images as
                             // base64 keeps the preview a single self-contained HTML file.
@@ -446,10 +451,7 @@ namespace MicroVideo
                                         this.listQuestion.IsEnabled = true;
                                     })
                                 );
-                            if (ex.InnerException != null)
-                            {
-                                MessageBox.Show(ex.InnerException.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Hand);
-                            }
+                            MessageBox.Show((ex.InnerException ?? ex).Message, "错误", MessageBoxButton.OK, MessageBoxImage.Hand);
                         }
                     }));
                     t.Start();

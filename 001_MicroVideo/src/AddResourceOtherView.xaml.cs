@@ -132,14 +132,18 @@ namespace MicroVideo
                     WebClient client1 = new WebClient();
                     client1.Headers["Content-Type"] = "application/x-www-form-urlencoded";
                     Uri uri1 = new Uri(serverDns + "Uploader/upload", UriKind.Absolute);
-                    client1.UploadStringAsync(uri1, "POST", string.Format(@"SessionGUID={3}&fileinfo={0}&offset={1}&password={2}&type=2&end=1&filestream=", fileDetails, Offset, password, sessionGUID));
+                    // Sent and awaited here: a failure ends the worker with an error instead of
+                    // the record being saved.
+                    client1.UploadString(uri1, "POST", string.Format(@"SessionGUID={3}&fileinfo={0}&offset={1}&password={2}&type=2&end=1&filestream=", fileDetails, Offset, password, sessionGUID));
                 }
             }
         }
 
         void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Cancelled)
+            // A cancel that came after the last chunk was read still counts as cancelled: the
+            // file was deleted and the window closed.
+            if (e.Cancelled || bw.CancellationPending)
             {
                 bytesReadTotal = 0;
                 Offset = 0;
@@ -186,11 +190,12 @@ namespace MicroVideo
                         AddInUtility.AddMessageHeader();
                         View_Course_ResourceOther_Current = ThisGlobal.WcfClient.UploadResourceOther(_upload);
                     }
+                    DialogResult = true;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    System.Windows.MessageBox.Show(ex.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
-                DialogResult = true;
             }
 
             textMessage.Visibility = System.Windows.Visibility.Hidden;
@@ -305,15 +310,16 @@ WHERE      (ResourceOtherId = {0})", ResourceOtherId);
             password = "YOUR_UPLOAD_PASSWORD";
 
             FileInfo _file = new FileInfo(txtMediaFile.LongText);
-            if (_file.Exists)
+            // Pausing or continuing (the worker is busy) keeps the name of the file being uploaded.
+            if (_file.Exists && !bw.IsBusy)
             {
                 //生成唯一GUID
                 mediaFileName = string.Format("{0}-{1}{2}", ThisGlobal.UserProFile.UserId, Guid.NewGuid().ToString().Replace("-", ""), _file.Extension);
-            }
 
-            //发向服务器的文件路径
-            UpFileName = string.Format(@"OtherResources\{0}\{1}", courseId, mediaFileName);
-            UpFileName = Convert.ToBase64String(Encoding.Default.GetBytes(UpFileName));
+                //发向服务器的文件路径
+                UpFileName = string.Format(@"OtherResources\{0}\{1}", courseId, mediaFileName);
+                UpFileName = Convert.ToBase64String(Encoding.Default.GetBytes(UpFileName));
+            }
 
             if (!_file.Exists)
             {
@@ -334,11 +340,12 @@ WHERE      (ResourceOtherId = {0})", ResourceOtherId);
                         AddInUtility.AddMessageHeader();
                         View_Course_ResourceOther_Current = ThisGlobal.WcfClient.UploadResourceOther(_upload);
                     }
+                    DialogResult = true;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    System.Windows.MessageBox.Show(ex.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
-                DialogResult = true;
 
                 return;
             }
@@ -368,6 +375,8 @@ WHERE      (ResourceOtherId = {0})", ResourceOtherId);
             }
             btnOk.Content = "暂停上传";
             Offset = 0;
+            // A pause left from a cancelled upload must not hold the new one.
+            Paused = false;
             ProgressBar1.Value = 0;
             ProgressBar1.Maximum = 100;
 
@@ -383,13 +392,16 @@ WHERE      (ResourceOtherId = {0})", ResourceOtherId);
         {
             try
             {
-                if (btnOk.Content.ToString() != "上传" && !string.IsNullOrEmpty(serverDns))
+                // Only an upload still running is deleted on the server: in edit mode (更新) the
+                // static UpFileName may still name an earlier dialog's finished upload.
+                if (bw.IsBusy && !string.IsNullOrEmpty(serverDns))
                 {
                     WebClient client = new WebClient();
                     client.Headers["Content-Type"] = "application/x-www-form-urlencoded";
                     Uri uri = new Uri(serverDns + "Uploader/upload", UriKind.Absolute);
                     client.UploadStringAsync(uri, "POST", string.Format(@"fileinfo={0}&password={1}&type={2}", UpFileName, password, 1));
-                    if (fs != null) fs.Close();
+                    // The worker still reads fs: bw_RunWorkerCompleted closes it once the worker
+                    // has stopped.
                     bw.CancelAsync();
                     this.Close();
                 }

@@ -237,7 +237,9 @@ namespace MicroVideo
                     WebClient lastClient = new WebClient();
                     lastClient.Headers["Content-Type"] = "application/x-www-form-urlencoded";
                     Uri lastUri = new Uri(serverDns + "Uploader/upload", UriKind.Absolute);
-                    lastClient.UploadStringAsync(lastUri, "POST", "SessionGUID=" + sessionGUID + "&fileinfo=" + fileDetails + "&offset=" +
+                    // Sent and awaited here: a failure ends the worker with an error instead of
+                    // the record being saved.
+                    lastClient.UploadString(lastUri, "POST", "SessionGUID=" + sessionGUID + "&fileinfo=" + fileDetails + "&offset=" +
                                                     Offset + "&password=" + password + "&type=2&end=1&filestream=");
 
                 }
@@ -254,7 +256,9 @@ namespace MicroVideo
         /// <param name="e">The <see cref="System.ComponentModel.RunWorkerCompletedEventArgs"/> instance containing the event data.</param>
         void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Cancelled)
+            // A cancel that came after the last chunk was read still counts as cancelled: the
+            // file was deleted and the window closed.
+            if (e.Cancelled || bw.CancellationPending)
             {
                 // reset file start pointer and offset
                 bytesReadTotal = 0;
@@ -320,8 +324,11 @@ namespace MicroVideo
                         View_Course_Resource_Current = ThisGlobal.WcfClient.UploadResource(courseResourceUpload);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    // Without the record the questions have nothing to join; the dialog stays open.
+                    MessageBox.Show(ex.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
                 }
 
                 //上传题目
@@ -470,8 +477,10 @@ WHERE      (ResourceId = {0})", ResourceId);
                         View_Course_Resource_Current = ThisGlobal.WcfClient.UploadResource(courseResourceUpload);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
                 }
 
                 //上传题目
@@ -507,6 +516,8 @@ WHERE      (ResourceId = {0})", ResourceId);
                 btnOk.Content = "暂停上传";
 
                 Offset = 0;
+                // A pause left from a cancelled upload must not hold the new one.
+                Paused = false;
                 ProgressBar1.Value = 0;
                 ProgressBar1.Maximum = 100;
                 if (fs != null)
@@ -530,16 +541,16 @@ WHERE      (ResourceId = {0})", ResourceId);
         {
             try
             {
-                if (btnOk.Content.ToString() != "上传" && (!string.IsNullOrEmpty(serverDns)))
+                // Only an upload still running is deleted on the server: in edit mode (更新) the
+                // static UpFileName may still name an earlier dialog's finished upload.
+                if (bw.IsBusy && (!string.IsNullOrEmpty(serverDns)))
                 {
                     WebClient client = new WebClient();
                     client.Headers["Content-Type"] = "application/x-www-form-urlencoded";
                     Uri u = new Uri(serverDns + "Uploader/upload", UriKind.Absolute);                    
                     client.UploadStringAsync(u, "POST", "fileinfo=" + UpFileName + "&password=" + password + "&type=1");
-                    if (fs != null)
-                    {
-                        fs.Close();
-                    }
+                    // The worker still reads fs: bw_RunWorkerCompleted closes it once the worker
+                    // has stopped.
                     bw.CancelAsync();
                     this.Close();
                 }
@@ -727,10 +738,12 @@ WHERE      (ResourceId = {0})", ResourceId);
                         {
                             ZalneNix.AddInUtility.AddMessageHeader();
                             
+                            // The loop goes on before the queued update runs, so it gets its own copy.
+                            int shownCount = intCount;
                             Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            textMessage.Text = String.Format("正在上传题目... （{0} / {1}）", intCount, xCount);
-                            ProgressBar1.Value = intCount * 100 / xCount;
+                            textMessage.Text = String.Format("正在上传题目... （{0} / {1}）", shownCount, xCount);
+                            ProgressBar1.Value = shownCount * 100 / xCount;
                             
                         }), null);
                             //upload

@@ -24,7 +24,7 @@ namespace MicroVideo
         private const int STEP = 2; //一定量移動
         private double m_MoveHeight; //目前移動高度
         private double _Opacity;
-        private int _BalloonCloseSeconds;//設定多少秒後關閉
+        private int _BalloonCloseSeconds = 5;//設定多少秒後關閉
         public BalloonView()
         {
             InitializeComponent();
@@ -32,9 +32,10 @@ namespace MicroVideo
             MoveTimer.Stop();
 
             string secondString = ConfigurationManager.AppSettings["BalloonCloseSeconds"];
-            if (!String.IsNullOrEmpty(secondString))
+            int seconds;
+            if (Int32.TryParse(secondString, out seconds))
             {
-                Int32.TryParse(secondString, out _BalloonCloseSeconds);
+                _BalloonCloseSeconds = seconds;
                 CloseTimer.Interval = TimeSpan.FromSeconds(_BalloonCloseSeconds);
             }
 
@@ -122,7 +123,7 @@ namespace MicroVideo
                 string url = a.NavigateUri.AbsoluteUri;
                 if (!String.IsNullOrEmpty(url))
                 {
-                    if (url.ToLower().IndexOf("http://") >= 0)
+                    if (a.NavigateUri.Scheme == Uri.UriSchemeHttp || a.NavigateUri.Scheme == Uri.UriSchemeHttps)
                     {
                         Process.Start(url);
                     }
@@ -132,6 +133,9 @@ namespace MicroVideo
 
         private void CustomChromeWindow_Closed(object sender, EventArgs e)
         {
+            // Closed while still sliding in or waiting: the timers must not close it again later.
+            CloseTimer.Stop();
+            MoveTimer.Stop();
             ThisGlobal.BalloonView = null;
         }
 

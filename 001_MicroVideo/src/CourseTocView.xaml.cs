@@ -114,8 +114,12 @@ namespace MicroVideo
                         }
                     }
                 }
-                catch
+                catch (System.Exception ex)
                 {
+                    // Shown in place of the tree when the window opens.
+                    txt_Err.Text = ex.Message;
+                    txt_Err.Visibility = System.Windows.Visibility.Visible;
+                    tocTree.Visibility = System.Windows.Visibility.Collapsed;
                 }
             }
         }
@@ -157,8 +161,11 @@ namespace MicroVideo
                                 TocPathTitle = ThisGlobal.WcfClient.GetTocPathTitle(TocId);
                             }
                         }
-                        catch
+                        catch (System.Exception ex)
                         {
+                            // The chapter's path is unknown: the window stays open to try again.
+                            MessageBox.Show(ex.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                            return;
                         }
                         this.Hide();
                     }
@@ -176,8 +183,11 @@ namespace MicroVideo
                                 TocPathTitle = ThisGlobal.WcfClient.GetTocPathTitle(TocId);
                             }
                         }
-                        catch
+                        catch (System.Exception ex)
                         {
+                            // The chapter's path is unknown: the window stays open to try again.
+                            MessageBox.Show(ex.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                            return;
                         }
                         this.Hide();
                     }

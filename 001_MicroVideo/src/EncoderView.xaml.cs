@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -137,7 +138,7 @@ namespace MicroVideo
 
         /// <summary>
         /// Rebuilds the list from the *.xesc files in dir. A missing folder returns before Clear,
-        /// so the old list stays. Any IO error is swallowed and can leave the list only partly
+        /// so the old list stays. An IO error is shown, and the list can be left only partly
         /// filled.
         /// </summary>
         private void SelectUserFiles(string dir)
@@ -157,11 +158,12 @@ namespace MicroVideo
                     f.FileSize = fi.Length;
                     f.IsEncoder = true;
 
-                    // Matches MP4 files that start with the recording's base name. For example,
-                    // "lesson1.xesc" gives "lesson1*.mp4", which matches both "lesson1.mp4" and
-                    // "lesson1_720.mp4".
+                    // Matches the MP4 files FileEncoder makes from the recording: its base name,
+                    // alone or followed by "_size". For example, "lesson1.xesc" matches both
+                    // "lesson1.mp4" and "lesson1_720p.mp4", but not "lesson10.mp4".
                     string filename = string.Format("{0}*.mp4", fi.Name.Substring(0, fi.Name.LastIndexOf('.')));
-                    var mfs = Directory.GetFiles(dir, filename);
+                    string baseName = Regex.Escape(fi.Name.Substring(0, fi.Name.LastIndexOf('.')));
+                    var mfs = Array.FindAll(Directory.GetFiles(dir, filename), mf => Regex.IsMatch(Path.GetFileName(mf), "^" + baseName + @"(_\d+p)?\.mp4$", RegexOptions.IgnoreCase));
                     foreach (var mf in mfs)
                     {
                         FileInfo finf = new FileInfo(mf);
@@ -185,7 +187,10 @@ namespace MicroVideo
                 }
                 FixScrollView();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         /// <summary>

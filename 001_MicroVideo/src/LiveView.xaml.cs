@@ -71,9 +71,14 @@ namespace MicroVideo {
         }
 
         private void Window_Closed(object sender, EventArgs e) {
+            // The probe or the live job ends with the window.
+            if (m_ffmpegJob != null) {
+                m_ffmpegJob.Stop();
+                m_ffmpegJob = null;
+            }
             // The screen source closes this window in StartLive and hands over to
-            // ScreenCaptureView, so the main window is shown again only for the other sources.
-            if (cboSource.SelectedIndex != 0) {
+            // ScreenCaptureView, so the main window is shown again unless that happened.
+            if (!m_screenLive) {
                 Application.Current.MainWindow.Show();
             }
         }
@@ -236,7 +241,8 @@ namespace MicroVideo {
             // A point with nothing published sends no data, so reads time out after 5 seconds.
             // The Exited handler below reads its message to decide whether the point is busy.
             ffmpegJob.CmdArguments = string.Format("-rw_timeout 5000000 -i \"{0}\"", EscapeArgument(GetLiveServer()));
-            ffmpegJob.Start();
+            // Held like the live job, so Stop and closing the window end the probe too.
+            m_ffmpegJob = ffmpegJob;
             ffmpegJob.Exited += delegate(object s, ExitedEventArgs ee) {
                 try {
                     // Exited may be raised off the UI thread, so control updates are marshalled
@@ -245,6 +251,12 @@ namespace MicroVideo {
                         btnStart.IsEnabled = true;
                         btnStop.IsEnabled = false;
                         txtStatus.Visibility = Visibility.Collapsed;
+
+                        // Stopped, or the window closed, while checking: no live stream follows.
+                        if (m_ffmpegJob != ffmpegJob) {
+                            return;
+                        }
+                        m_ffmpegJob = null;
 
                         // ffmpeg only complains about a missing output after it has opened the
                         // input, so a readable stream at the target means the point is already
@@ -261,6 +273,8 @@ namespace MicroVideo {
                 catch {
                 }
             };
+            // Started only once the handler is attached, so a quick exit is not missed.
+            ffmpegJob.Start();
         }
 
         /// <summary>
@@ -289,6 +303,7 @@ namespace MicroVideo {
 
             if (m_ffmpegJob != null) {
                 m_ffmpegJob.Stop();
+                m_ffmpegJob = null;
             }
         }
 
@@ -315,6 +330,11 @@ namespace MicroVideo {
 
         private FfmpegBase m_ffmpegJob = null;
 
+        /// <summary>
+        /// Set when the screen source has been handed over to ScreenCaptureView.
+        /// </summary>
+        private bool m_screenLive = false;
+
         private void StartLive() {
             txtStatus.Text = "视频直播中...";
 
@@ -325,8 +345,9 @@ namespace MicroVideo {
                 view.TitleText = "屏幕直播";
                 view.LiveServerUrl = GetLiveServer();
                 view.Show();
-                // Closing here runs Window_Closed with index 0, which leaves the main window
-                // hidden.
+                // Closing here runs Window_Closed after the hand-over, which leaves the main
+                // window hidden.
+                m_screenLive = true;
                 this.Close();
             }
             else if (cboSource.SelectedIndex == 1) { // USB摄像头
@@ -362,8 +383,9 @@ namespace MicroVideo {
                 // The source arguments come first, then the output options. The stream is pushed
                 // as flv to the server URL, and -v error keeps ffmpeg's output to errors only.
                 m_ffmpegJob.CmdArguments = string.Format("{0} -f mp4 -c:a aac -vcodec libx264 -f flv \"{1}\" -v error", strSource, EscapeArgument(GetLiveServer()));
-                m_ffmpegJob.Start();
+                // The handler comes first, so an immediate failure is still reported.
                 m_ffmpegJob.Exited += ffmpegJob_Exited;
+                m_ffmpegJob.Start();
             }
         }
     }

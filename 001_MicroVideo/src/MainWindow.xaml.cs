@@ -106,7 +106,7 @@ namespace MicroVideo
 
         /// <summary>
         /// The capture area always starts at 60,60 with a size of 800x600. The output path comes
-        /// from HKLM. If the key is missing, it is created and the path stays empty, so capture is
+        /// from HKLM, or from AppSettings when the registry holds none. With neither, capture is
         /// refused until a folder is chosen.
         /// </summary>
         public void InitScreenData()
@@ -147,18 +147,26 @@ namespace MicroVideo
                 if (either == null)
                 {
                     either = Registry.LocalMachine;
-                    either.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    either.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree).Close();
                 }
                 else
                 {
                     // string.Format turns a missing value into an empty string instead of null.
                     mydir = string.Format("{0}", either.GetValue("OutputPath"));
+                    either.Close();
                 }
             }
             catch (Exception Ecp)
             {
-                // A registry error is reported, and setup continues with an empty output path.
+                // A registry error is reported, and setup continues with the folder saved in
+                // AppSettings.
                 System.Windows.MessageBox.Show(Ecp.Message, "出错", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            // btnSelectDir_Click and OptionsView also save the folder in AppSettings, which holds
+            // it when the registry could not be written.
+            if (string.IsNullOrEmpty(mydir))
+            {
+                mydir = as1.OutputPath;
             }
             screenData.OutputPath = mydir;
             screenData.MediaName = as1.MediaName;
@@ -197,7 +205,9 @@ namespace MicroVideo
         {
             string localVer = UpdaterUtility.LocalVersion();
             string remoteVer = UpdaterUtility.RemoteVersion();
-            if (remoteVer.CompareTo(localVer) > 0 && System.Windows.MessageBox.Show("存在可用的更新程序，你现在下载安装更新吗?", "信息", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            // Compared as versions, not as text: 1.10.0.0 is newer than 1.9.0.0.
+            Version remote;
+            if (Version.TryParse(remoteVer, out remote) && remote > new Version(localVer) && System.Windows.MessageBox.Show("存在可用的更新程序，你现在下载安装更新吗?", "信息", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
                 this.Dispatcher.BeginInvoke(new System.Action(() =>
                     {
@@ -266,12 +276,13 @@ namespace MicroVideo
                     if (either == null)
                     {
                         either = Registry.LocalMachine;
-                        either.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                        either.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree).Close();
                         // The key is opened again as writable because the result of CreateSubKey
-                        // is discarded.
+                        // is closed.
                         either = either.OpenSubKey(keyName, true); // 可写打开
                     }
                     either.SetValue("OutputPath", dir.SelectedPath);
+                    either.Close();
                 }
                 catch (Exception Ecp)
                 {

@@ -17,8 +17,8 @@ namespace MicroVideo
         {
             InitializeComponent();
 
-            // The output folder is the only setting read from HKLM. Everything else comes from
-            // AppSettings.
+            // The output folder is the only setting read from HKLM, with the one in AppSettings as
+            // the fallback. Everything else comes from AppSettings.
             AppSettings appSetting = new AppSettings();
             string outPutPath = "";
             try
@@ -30,17 +30,22 @@ namespace MicroVideo
                 if (regeditKey == null)
                 {
                     regeditKey = Registry.LocalMachine;
-                    regeditKey.CreateSubKey(registSubKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    regeditKey.CreateSubKey(registSubKey, RegistryKeyPermissionCheck.ReadWriteSubTree).Close();
                 }
                 else
                 {
                     // GetValue returns null when the value is missing, and formatting null gives
                     // an empty string.
                     outPutPath = string.Format("{0}", regeditKey.GetValue("OutputPath"));
+                    regeditKey.Close();
                 }
             }
             catch (System.Exception ex)
             { }
+            if (string.IsNullOrEmpty(outPutPath))
+            {
+                outPutPath = appSetting.OutputPath;
+            }
 
             this.txtSelectDir.LongText = outPutPath;
             this.txtMediaName.Text = appSetting.MediaName;
@@ -128,16 +133,20 @@ namespace MicroVideo
                 if (regeditKey == null)
                 {
                     regeditKey = Registry.LocalMachine;
-                    regeditKey.CreateSubKey(registSubKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    regeditKey.CreateSubKey(registSubKey, RegistryKeyPermissionCheck.ReadWriteSubTree).Close();
                     regeditKey = regeditKey.OpenSubKey(registSubKey, true);
                 }
                 // The folder is written to the registry as well as to AppSettings, because the
-                // constructor reads it from the registry.
+                // constructor and the main window read it from the registry first.
                 regeditKey.SetValue("OutputPath", this.txtSelectDir.LongText);
-                
+                regeditKey.Close();
             }
             catch (System.Exception ex)
-            { }
+            {
+                // The folder is still kept in AppSettings; the failure is reported, as the main
+                // window does.
+                MessageBox.Show(ex.Message, "出错", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
             this.Close();
         }
 
@@ -167,15 +176,17 @@ namespace MicroVideo
         private void txtKey_KeyDown(object sender, KeyEventArgs e)
         {
             TextBox txtKey = sender as TextBox;
+            // With Alt held, WPF reports the key as Key.System and the key itself in SystemKey.
+            Key key = e.Key == Key.System ? e.SystemKey : e.Key;
             // A lone modifier press, or a key outside 34..113, leaves the current text as it is.
             // This means holding Ctrl first does not wipe the previous combination.
-            if ( e.Key != Key.LeftCtrl &&
-                 e.Key != Key.LeftAlt &&
-                 e.Key != Key.LeftShift &&
-                 e.Key != Key.RightCtrl &&
-                 e.Key != Key.RightAlt &&
-                 e.Key != Key.RightShift &&
-                (int)e.Key >= 34 && (int)e.Key <= 113)
+            if ( key != Key.LeftCtrl &&
+                 key != Key.LeftAlt &&
+                 key != Key.LeftShift &&
+                 key != Key.RightCtrl &&
+                 key != Key.RightAlt &&
+                 key != Key.RightShift &&
+                (int)key >= 34 && (int)key <= 113)
             {
                 // Cleared so each accepted press replaces the whole combination instead of
                 // appending to it.
@@ -218,11 +229,11 @@ namespace MicroVideo
 
                 if (string.IsNullOrEmpty(txtKey.Text))
                 {
-                    txtKey.Text = e.Key.ToString();
+                    txtKey.Text = key.ToString();
                 }
                 else
                 {
-                    txtKey.Text += " + " + e.Key.ToString();
+                    txtKey.Text += " + " + key.ToString();
                 }
                 
             }

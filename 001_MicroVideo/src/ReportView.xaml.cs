@@ -149,9 +149,9 @@ WHERE (ReportID = N'{0}')", Convert.ToString(button.Tag).Replace("'", "''"));
                             LoadReportResources();
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        MessageBox.Show(ex.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
             }
@@ -241,7 +241,29 @@ SELECT @LimitCount AS LimiCount, @Gs AS Gs, YEAR(GETDATE()) as [Year]", ThisGlob
                     ProgressBar1.Value = (10);
                 }));
 
-                if (CreateDoc())
+                // CreateDoc sets it once it has a new number, so a failure can remove that row.
+                reportID = null;
+                if (!CreateDoc())
+                {
+                    // 出错需要清楚已经写入的数据（CreateDoc 已经显示了出错信息）
+                    if (!string.IsNullOrEmpty(reportID))
+                    {
+                        using (new OperationContextScope(ThisGlobal.WcfClient.InnerChannel))
+                        {
+                            AddInUtility.AddMessageHeader();
+                            string e_Message = "";
+                            ThisGlobal.WcfClient.GetDataSet(out e_Message, des.EncryptString(string.Format(
+@"
+DELETE FROM Report_Data
+WHERE (ReportID = N'{0}')", reportID.Replace("'", "''"))));
+                        }
+                    }
+                    textMessage.Visibility = Visibility.Hidden;
+                    ProgressBar1.Visibility = Visibility.Hidden;
+                    btnCreate.IsEnabled = true;
+                    return;
+                }
+                else
                 {
                     using (new OperationContextScope(ThisGlobal.WcfClient.InnerChannel))
                     {
@@ -259,6 +281,10 @@ SELECT @LimitCount AS LimiCount, @Gs AS Gs, YEAR(GETDATE()) as [Year]", ThisGlob
                         {
                             byte[] fileContent = File.ReadAllBytes(pdfFileName);
                             ThisGlobal.WcfClient.StoreBinaryToDatabase(out e_Message, "Report_Data", "ReportID", reportID, "PdfFile", fileContent);                           
+                            if (!string.IsNullOrEmpty(e_Message))
+                            {
+                                throw new Exception(e_Message);
+                            }
                         }
                         catch (Exception e_data1)
                         {
@@ -288,6 +314,10 @@ WHERE (ReportID = N'{0}')", reportID.Replace("'", "''"));
                         {
                             byte[] fileContent = File.ReadAllBytes(htmlFileName);
                             ThisGlobal.WcfClient.StoreBinaryToDatabase(out e_Message, "Report_Data", "ReportID", reportID, "HtmlFile", fileContent);
+                            if (!string.IsNullOrEmpty(e_Message))
+                            {
+                                throw new Exception(e_Message);
+                            }
                         }
                         catch (Exception e_data2)
                         {
@@ -349,6 +379,7 @@ WHERE (ReportID = N'{0}')", reportID.Replace("'", "''"));
                     // 数据
                     Stream stream_Proect = System.Windows.Application.GetResourceStream(new Uri("/Doc/twk证明模板.docx", System.UriKind.Relative)).Stream;
                     Document doc = new Document(stream_Proect);
+                    stream_Proect.Close();
                     doc.MailMerge.FieldMergingCallback = new HandleMergeFieldInsertDocument();
 
                     #region 1. 生成佐证文档编号

@@ -43,7 +43,9 @@ namespace MicroVideo
         private void CheckVersion()
         {
             var local = UpdaterUtility.LocalVersion();
-            if (UpdaterUtility.RemoteVersion().CompareTo(local) > 0)
+            // Compared as versions, not as text: 1.10.0.0 is newer than 1.9.0.0.
+            Version remote;
+            if (Version.TryParse(UpdaterUtility.RemoteVersion(), out remote) && remote > new Version(local))
             {
                 this.Dispatcher.BeginInvoke(new Action(delegate
                 {

@@ -271,6 +271,12 @@ WHERE      (ResourceId = {0})", currentItem.ResourceId);
                                     ZalneNix.AddInUtility.AddMessageHeader();
 
                                     DataSet dataSet = ThisGlobal.WcfClient.GetDataSet(out errorString, des.EncryptString(selectString));
+                                    // Without an answer to the check, nothing is deleted.
+                                    if (!string.IsNullOrEmpty(errorString))
+                                    {
+                                        MessageBox.Show(errorString, "错误", MessageBoxButton.OK, MessageBoxImage.Warning);
+                                        return;
+                                    }
                                     if (dataSet != null && dataSet.Tables.Count > 0)
                                     {
                                         if (dataSet.Tables[0].Rows.Count > 0)
@@ -286,8 +292,10 @@ WHERE      (ResourceId = {0})", currentItem.ResourceId);
 
 
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                MessageBox.Show(ex.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Warning);
+                                return;
                             }
 
 
@@ -373,6 +381,12 @@ WHERE      (ResourceOtherId = {0})", currentItem.ResourceOtherId);
                                     ZalneNix.AddInUtility.AddMessageHeader();
 
                                     DataSet dataSet = ThisGlobal.WcfClient.GetDataSet(out errorString, des.EncryptString(selectString));
+                                    // Without an answer to the check, nothing is deleted.
+                                    if (!string.IsNullOrEmpty(errorString))
+                                    {
+                                        MessageBox.Show(errorString, "错误", MessageBoxButton.OK, MessageBoxImage.Warning);
+                                        return;
+                                    }
                                     if (dataSet != null && dataSet.Tables.Count > 0)
                                     {
                                         if (dataSet.Tables[0].Rows.Count > 0)
@@ -388,8 +402,10 @@ WHERE      (ResourceOtherId = {0})", currentItem.ResourceOtherId);
 
 
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                MessageBox.Show(ex.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Warning);
+                                return;
                             }
 
                             if (MessageBox.Show("删除后将不可恢复，你真的想删除当前记录吗？", "问题", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
@@ -590,10 +606,10 @@ WHERE      (ResourceOtherId = {0})", currentItem.ResourceOtherId);
                     {
                         string _mediaFile = myWcfClient.EndGetResourceMediaFile(asyncResult);
 
-                        _mediaFile = string.Format("http://{0}{1}", _domain, _mediaFile);
-
+                        // Checked before the domain is put in front, or it is never empty.
                         if (!string.IsNullOrEmpty(_mediaFile))
                         {
+                            _mediaFile = string.Format("http://{0}{1}", _domain, _mediaFile);
                             this.Dispatcher.BeginInvoke(new Action(() =>
                             {
                                 VlcPlayView playerView = new VlcPlayView();
@@ -834,7 +850,8 @@ WHERE      (ResourceOtherId = {0})", currentItem.ResourceOtherId);
         {
             if (e.Source is TabControl)
             {
-                if (mainTab.SelectedIndex == 0)
+                // Only the learning cases (tab 1) choose their chapter in learning-case mode.
+                if (mainTab.SelectedIndex != 1)
                 {
                     _TocView = new CourseTocView(0);
                 }

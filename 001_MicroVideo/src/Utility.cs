@@ -57,9 +57,12 @@ namespace MicroVideo
                                          string _url = match.Groups["src"].Value;
                                          if (_url.IndexOf("base64") > 0)
                                          {
-                                             Bitmap bmp = CreateBase64StrToImage(_url.Substring(_url.IndexOf(",") + 1));
-                                             //判斷是否為QR
-                                             string result_QR = ReadQR(bmp);
+                                             string result_QR;
+                                             using (Bitmap bmp = CreateBase64StrToImage(_url.Substring(_url.IndexOf(",") + 1)))
+                                             {
+                                                 //判斷是否為QR
+                                                 result_QR = ReadQR(bmp);
+                                             }
                                              if (result_QR.IndexOf("Twk_AddIn_Play") > 0)
                                              {
                                                  return "<a href=\"" + System.Net.WebUtility.HtmlEncode(result_QR) + "\" data-file=\"\">" + img_tag + "</a>";
@@ -170,8 +173,11 @@ WHERE      (ResourceOtherId = {0})";
         {
             string _strBitmap = base64string;
             byte[] bmpBytes = new Byte[_strBitmap.Length];
-            MemoryStream ms = new MemoryStream(Convert.FromBase64String(FixBase64ForImage(_strBitmap)));
-            return new Bitmap(Bitmap.FromStream(ms));
+            using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(FixBase64ForImage(_strBitmap))))
+            using (System.Drawing.Image image = Bitmap.FromStream(ms))
+            {
+                return new Bitmap(image);
+            }
         }
 
         /// <summary>

@@ -60,6 +60,8 @@ namespace MicroVideo.Tests
             string notMedia = Path.Combine(dir, "notes.xesc");
             File.WriteAllText(notMedia, "not a recording");
             UserFile file = Pending(notMedia);
+            // An entry not marked IsEncoder still gets an encoder of its own.
+            file.IsEncoder = false;
             FileCollection files = new FileCollection();
             string error = null;
             files.ErrorOccurred += (s, e) => error = e.ErrorMessage;

@@ -64,6 +64,18 @@ namespace MicroVideo.Tests
             // The QR code of a resource is turned into a link to it.
             Assert.Contains("<a href=\"" + PlayUrl + "\" data-file=\"\"><img", File.ReadAllText(Path.Combine(output, "f002_Q.html")));
             Assert.Contains("扫码看讲解", new Aspose.Words.Document(Path.Combine(output, "f002_Q.docx")).Range.Text);
+
+            // A title before the first tag is not saved, and the pairs stay in step.
+            string titled = Path.Combine(dir, "titled.docx");
+            using (Docx docx = new Docx(titled))
+            {
+                docx.Paragraph("第一单元练习").Paragraph("题文").Paragraph("1 + 1 = ?").Paragraph("解析").Paragraph("等于 2");
+            }
+            string titledOutput = Path.Combine(dir, "titled");
+            Assert.Equal(1, Splitter().Execute(titled, "t", titledOutput));
+            Assert.Equal(new[] { "t001_A.docx", "t001_A.html", "t001_Q.docx", "t001_Q.html" }, Directory.GetFiles(titledOutput).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Contains("1 + 1 = ?", File.ReadAllText(Path.Combine(titledOutput, "t001_Q.html")));
+            Assert.Contains("等于 2", File.ReadAllText(Path.Combine(titledOutput, "t001_A.html")));
         }
 
         [Fact]
@@ -109,8 +121,10 @@ namespace MicroVideo.Tests
             Assert.Contains("<li><a href=\"#para_1\">1.1 " + WebUtility.HtmlEncode("元素") + "</a></li>", convert.TopicsHtml);
             Assert.Contains("<li><a href=\"#para_2\">" + WebUtility.HtmlEncode("第二节 运算") + "</a></li>", convert.TopicsHtml);
             Assert.Contains("集合的概念", convert.DocHtml);
-            Assert.Contains("<div id=\"para_0\" class=\"toc_content\">", convert.DocHtml);
+            // Each menu link reaches its own heading's section, the first one included.
+            Assert.StartsWith("<div id=\"para_0\" class=\"toc_content\">", convert.DocHtml);
             Assert.Contains("<div id=\"para_1\" class=\"toc_content\">", convert.DocHtml);
+            Assert.Matches("(?s)<div id=\"para_2\" class=\"toc_content\">.*交集与并集", convert.DocHtml);
             LearnResource resource = Assert.Single(convert.Resources);
             Assert.Equal(0, resource.Lb);
             Assert.Equal(12, resource.Id);

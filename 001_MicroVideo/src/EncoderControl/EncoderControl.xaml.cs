@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using ZalneNix;
@@ -78,8 +79,9 @@ namespace MicroVideo.EncoderControl
                     FileInfo fi = new FileInfo(file);
                     UserFile f = NewUserFile(fi);
 
-                    string filename = string.Format("{0}*.mp4", fi.Name.Substring(0, fi.Name.LastIndexOf('.')));
-                    var mfs = Directory.GetFiles(dir, filename);
+                    // Only the names FileEncoder gives: "a.mp4" or "a_720p.mp4" for a.xesc, not "a2.mp4".
+                    string baseName = fi.Name.Substring(0, fi.Name.LastIndexOf('.'));
+                    var mfs = Array.FindAll(Directory.GetFiles(dir, baseName + "*.mp4"), mf => Regex.IsMatch(Path.GetFileName(mf), "^" + Regex.Escape(baseName) + @"(_\d+p)?\.mp4$", RegexOptions.IgnoreCase));
                     foreach (var mf in mfs)
                     {
                         FileInfo finf = new FileInfo(mf);

@@ -7,6 +7,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Xml.XPath;
 using MicroVideo;
 
@@ -124,15 +125,18 @@ namespace MicroVideo.EncoderControl
                 try
                 {
                     File.Delete(this.UserFile.FullFileName);
-                    // Deletes every file in the source folder whose name starts with the source
-                    // name minus its extension, which covers the sized WMV and MP4 names. Example:
-                    // clip.avi gives the pattern clip*.*. A name without a dot throws here, the
-                    // catch swallows it, and IsDeleted stays unset.
+                    // Deletes the files in the source folder named as FileEncoder names its output:
+                    // the source name minus its extension, alone or followed by "_size". Example:
+                    // clip.avi gives clip.mp4 and clip_720p.mp4, but not clip2.avi. A name without
+                    // a dot throws here, the catch swallows it, and IsDeleted stays unset.
                     string fileName = this.UserFile.FileName.Substring(0, this.UserFile.FileName.LastIndexOf('.'));
                     string pattern = string.Format("{0}*.*", fileName);
                     foreach (string file in Directory.GetFiles(this.UserFile.FileDirectory, pattern))
                     {
-                        File.Delete(file);
+                        if (Regex.IsMatch(Path.GetFileName(file), "^" + Regex.Escape(fileName) + @"(_\d+p)?\.[^.]+$", RegexOptions.IgnoreCase))
+                        {
+                            File.Delete(file);
+                        }
                     }
                     // The owning collection removes the file when IsDeleted turns true.
                     UserFile.IsDeleted = true;

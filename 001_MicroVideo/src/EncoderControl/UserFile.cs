@@ -65,9 +65,9 @@ namespace MicroVideo.EncoderControl
                 return;
             }
             State = Utility.FileStates.Encoding;
-            // A new FileEncoder is built only when IsEncoder is true; otherwise the one already
-            // held in _FileEncoder is started.
-            if (this.IsEncoder)
+            // A new FileEncoder is built when IsEncoder is true or none is held (a finished run
+            // clears it); otherwise the one already held in _FileEncoder is started.
+            if (this.IsEncoder || _FileEncoder == null)
             {
                 _FileEncoder = new FileEncoder(this);
             }
@@ -97,7 +97,8 @@ namespace MicroVideo.EncoderControl
 
         /// <summary>
         /// Only raises the cancel flag. The Canceled state comes later from the EncoderCanceled
-        /// handler. A call made while not Encoding, or with no encoder held, is ignored.
+        /// handler. A call made while neither Encoding nor Processing (the encoder reported its
+        /// processing start), or with no encoder held, is ignored.
         /// </summary>
         public void CancelEncoder()
         {
@@ -105,7 +106,7 @@ namespace MicroVideo.EncoderControl
             {
                 if (_FileEncoder != null)
                 {
-                    if (State == Utility.FileStates.Encoding)
+                    if (State == Utility.FileStates.Encoding || State == Utility.FileStates.Processing)
                     {
                         lock (SyncState)
                         {

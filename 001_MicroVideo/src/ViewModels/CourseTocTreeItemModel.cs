@@ -24,8 +24,8 @@ namespace MicroVideo.ViewModels
         /// </summary>
         private static readonly CourseTocTreeItemModel _temp = new CourseTocTreeItemModel(null);
         /// <summary>
-        /// Shared by every tree, and changed only by Create with a depth. With the default 0, no
-        /// chapter is ever forced to be a leaf.
+        /// Shared by every tree, and changed only by Create with a depth: the number of chapter
+        /// levels shown. With the default 0, no chapter is ever forced to be a leaf.
         /// </summary>
         private static int depth = 0;
         public bool IsExpanded
@@ -42,8 +42,8 @@ namespace MicroVideo.ViewModels
                     }
                 }
                 // Checked on every set, whether the node expands or collapses. It loads only while
-                // the placeholder is still the sole child. A failed or empty load leaves Children
-                // empty, which counts as loaded, so it is not tried again.
+                // the placeholder is still the sole child. An empty load leaves Children empty,
+                // which counts as loaded; a failed one puts the placeholder back to try again.
                 if (!HasChildren())
                 {
                     // The placeholder goes before loading so the fetched items are not listed
@@ -241,6 +241,11 @@ namespace MicroVideo.ViewModels
                                 ServiceReferenceMv.Course_Toc[] tocs = ThisGlobal.WcfClient.GetCourse_Tocs(-1 * courseId);
                                 foreach (ServiceReferenceMv.Course_Toc course_toc in tocs)
                                 {
+                                    // Top chapters are level 1: with a limit of one they are leaves.
+                                    if (depth == 1)
+                                    {
+                                        course_toc.Kid = false;
+                                    }
                                     CourseTocTreeItemModel item = new CourseTocTreeItemModel(course_toc);
                                     Children.Add(item);
                                 }
@@ -248,6 +253,9 @@ namespace MicroVideo.ViewModels
                         }
                         catch
                         {
+                            // Not loaded: the placeholder comes back, so the next expand tries again.
+                            Children.Clear();
+                            Children.Add(_temp);
                         }
                     }
                 }
@@ -270,10 +278,10 @@ namespace MicroVideo.ViewModels
                                     ServiceReferenceMv.Course_Toc[] tocs = ThisGlobal.WcfClient.GetCourse_Tocs(pid);
                                     foreach (ServiceReferenceMv.Course_Toc course_toc in tocs)
                                     {
-                                        // When the parent's part count is below depth, each child
-                                        // is marked childless. It then gets no placeholder and
-                                        // never loads further.
-                                        if (deph < depth)
+                                        // The children are one level below the parent's part
+                                        // count. At the depth limit each child is marked childless.
+                                        // It then gets no placeholder and never loads further.
+                                        if (depth > 0 && deph + 1 >= depth)
                                         {
                                             course_toc.Kid = false;
                                         }
@@ -284,6 +292,9 @@ namespace MicroVideo.ViewModels
                             }
                             catch
                             {
+                                // Not loaded: the placeholder comes back, so the next expand tries again.
+                                Children.Clear();
+                                Children.Add(_temp);
                             }
                         }
                     }

@@ -118,6 +118,8 @@ namespace Lanvorio.Ffmpeg
             {
                 handler(this, new ExitedEventArgs(running.ExitCode != 0, message, TargetFile));
             }
+            // Stop after the end has nothing to stop (a disposed process can't be asked).
+            Interlocked.CompareExchange(ref process, null, running);
             running.Dispose();
         }
 

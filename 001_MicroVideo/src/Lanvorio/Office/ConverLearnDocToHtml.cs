@@ -39,6 +39,10 @@ namespace Lanvorio.Office
         /// </summary>
         private List<Topic> mTopics;
         /// <summary>
+        /// 一级、二级标题段落，序号 i 的标题即目录链接 para_i 所指的节
+        /// </summary>
+        private List<Paragraph> mHeadParas;
+        /// <summary>
         /// 主题Html字符串表示
         /// </summary>
         private string mTopicsHtml;
@@ -182,8 +186,8 @@ namespace Lanvorio.Office
             Task task = new Task(() => {
                 try
                 {
-                    // The cancelToken field is not set here, so this path cannot be cancelled by
-                    // this call.
+                    // No token: a token left by an earlier cancelled call must not stop this one.
+                    this.cancelToken = CancellationToken.None;
                     Execute(srcFileName);
                 }
                 catch (Exception ex)
@@ -263,8 +267,9 @@ namespace Lanvorio.Office
                 saveOptions.CssStyleSheetType = CssStyleSheetType.Inline;
                 saveOptions.ExportImagesAsBase64 = true;
                 // One pass per section created by InsertSectionBreaks. Each section is exported
-                // through its own temporary HTML file.
+                // through its own temporary HTML file, named for this run.
                 var sectionCount = mDoc.Sections.Count;
+                var runId = Guid.NewGuid().ToString("N");
                 for (var index = 0; index < sectionCount; ++index)
                 {
                     // Cancelling stops the loop and returns the HTML gathered so far; Execute
@@ -286,23 +291,27 @@ namespace Lanvorio.Office
 
                     var tempPath = Path.Combine(Path.GetTempPath(), "Doc");
                     if (!Directory.Exists(tempPath)) Directory.CreateDirectory(tempPath);
-                    // The name combines the source file name and the section index, e.g.
-                    // "a.docx_3.html", so sections of one run do not collide.
-                    var tempFile = Path.Combine(tempPath, string.Format("{0}_{1}.html", mSrcFileInfo.Name, index));
+                    // The name combines the source file name, the run and the section index, e.g.
+                    // "a.docx_<run>_3.html", so sections and conversions running at the same time
+                    // do not collide.
+                    var tempFile = Path.Combine(tempPath, string.Format("{0}_{1}_{2}.html", mSrcFileInfo.Name, runId, index));
                     subdoc.Save(tempFile, saveOptions);
 
-                    if (index == 0)
+                    // The heading that opens the section gives its menu index; -1 for the text
+                    // before the first heading.
+                    var topicIdx = mHeadParas.IndexOf(headPara);
+                    if (topicIdx < 0)
                     {
-                        // Section 0 is written without a wrapping anchor div.
+                        // The text before the first heading is written without a wrapping anchor div.
                         body += GetHtmlBody(tempFile);
                     }
-                    else if (sectionCount > 1)
+                    else if (index == 0 || sectionCount > 1)
                     {
                         //增加页面内链接
                         string geckoTop1 = @"";
-                        // Section i gets id para_{i-1}. Menu links (SelectParas) number headings
-                        // from para_0.
-                        body += String.Format("<div id=\"{0}_{1}\" class=\"toc_content\">{2}{3}</div>", mHyperBaseName, index - 1, geckoTop1, GetHtmlBody(tempFile));
+                        // A section gets the id its heading's menu link (SelectParas) targets,
+                        // para_0 for the first heading, also when that heading opens the document.
+                        body += String.Format("<div id=\"{0}_{1}\" class=\"toc_content\">{2}{3}</div>", mHyperBaseName, topicIdx, geckoTop1, GetHtmlBody(tempFile));
                     }
                     else
                     {
@@ -654,7 +663,7 @@ namespace Lanvorio.Office
             var builder = new DocumentBuilder(mDoc);
 
             //插入章节标记
-            var paraSelected = SelectParas();
+            var paraSelected = mHeadParas = SelectParas();
             foreach (Paragraph para in paraSelected)
             {
                 var paraSection = para.ParentSection;

@@ -157,6 +157,8 @@ namespace Lanvorio.Office
             Task<int> task = new Task<int>(() => {
                 try
                 {
+                    // No token: a token left by an earlier cancelled call must not stop this one.
+                    this.cancelToken = CancellationToken.None;
                     return Execute(srcFileName, baseName, dstDir);
                 }
                 catch (Exception ex)
@@ -247,14 +249,16 @@ namespace Lanvorio.Office
                 saveOptions.ExportImagesAsBase64 = true;
 
                 var sectionCount = mDoc.Sections.Count;
-                for (var index = 0; index < sectionCount; ++index)
+                // The tags come in pairs, so an odd count means text (a title or introduction)
+                // stands before the first question tag in a section of its own; it is not saved.
+                var first = sectionCount % 2;
+                for (var index = first; index < sectionCount; ++index)
                 {
                     // Cancelling stops the loop and leaves the files already written in dstDir.
                     if (cancelToken.IsCancellationRequested) break;
-                    // Sections alternate question, answer starting at section 0. This assumes the
-                    // document begins with the first question tag. Example: index 3 gives
-                    // "base002_A".
-                    no = index / 2 + 1;
+                    // Sections alternate question, answer from the first question tag. Example:
+                    // the fourth section after it gives "base002_A".
+                    no = (index - first) / 2 + 1;
                     var section = mDoc.Sections[index];
                     //去掉第一段落（题文或者简介）
                     section.Body.FirstParagraph.Remove();
@@ -263,15 +267,15 @@ namespace Lanvorio.Office
                     subdoc.RemoveAllChildren();
                     subdoc.AppendChild(subdoc.ImportNode(section, true, ImportFormatMode.KeepSourceFormatting));
 
-                    var fileNameWithoutExt = Path.Combine(dstDir, string.Format("{0}{1}_{2}", baseName, no.ToString("000"), (index % 2 == 0 ? "Q" : "A")));
+                    var fileNameWithoutExt = Path.Combine(dstDir, string.Format("{0}{1}_{2}", baseName, no.ToString("000"), ((index - first) % 2 == 0 ? "Q" : "A")));
                     //保存成docx文档和HTML文档
                     subdoc.Save(fileNameWithoutExt + ".docx", SaveFormat.Docx);
                     subdoc.Save(fileNameWithoutExt + ".html", saveOptions);
 
                     //进行二维码替换，生成网页的主题部分
                     String s = "";
-                    // The exported HTML is read in full first, then rewritten in place after both
-                    // Utility passes.
+                    // The exported HTML is read in full first, then written anew after both Utility
+                    // passes.
                     using (FileStream fs = new FileStream(fileNameWithoutExt + ".html", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
                     {
                         StreamReader sr = new StreamReader(fs);
@@ -279,7 +283,8 @@ namespace Lanvorio.Office
                         sr.Close();
                         fs.Close();
                     }
-                    using (FileStream fs = new FileStream(fileNameWithoutExt + ".html", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+                    // Create truncates, so a shorter page leaves none of the old bytes behind.
+                    using (FileStream fs = new FileStream(fileNameWithoutExt + ".html", FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
                     {
                         s = Utility.RemoveLinkFromQR(s);
                         
