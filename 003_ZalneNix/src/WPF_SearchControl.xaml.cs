@@ -710,14 +710,12 @@ namespace ZalneNix
                                 try
                                 {
                                     ServiceReferenceMv.View_Course_Resource[] reslabs = ThisGlobal.WcfClient.EndGetResourceForUser(ar);
+                                    // A zero count makes BindData show no page links for this
+                                    // list.
                                     long count = 0;
 
                                     foreach (ServiceReferenceMv.View_Course_Resource v in reslabs)
                                     {
-                                        // A zero count makes BindData show no page links for this
-                                        // list.
-                                        count = 0;
-
                                         View_Resource resLab = new View_Resource()
                                         {
                                             CourseId = v.CourseId,
