@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -161,9 +160,7 @@ namespace MicroVideo
                     // Matches the MP4 files FileEncoder makes from the recording: its base name,
                     // alone or followed by "_size". For example, "lesson1.xesc" matches both
                     // "lesson1.mp4" and "lesson1_720p.mp4", but not "lesson10.mp4".
-                    string filename = string.Format("{0}*.mp4", fi.Name.Substring(0, fi.Name.LastIndexOf('.')));
-                    string baseName = Regex.Escape(fi.Name.Substring(0, fi.Name.LastIndexOf('.')));
-                    var mfs = Array.FindAll(Directory.GetFiles(dir, filename), mf => Regex.IsMatch(Path.GetFileName(mf), "^" + baseName + @"(_\d+p)?\.mp4$", RegexOptions.IgnoreCase));
+                    var mfs = FileEncoder.GetOutFiles(dir, fi.Name.Substring(0, fi.Name.LastIndexOf('.')), "mp4");
                     foreach (var mf in mfs)
                     {
                         FileInfo finf = new FileInfo(mf);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using ZalneNix;
@@ -80,8 +79,7 @@ namespace MicroVideo.EncoderControl
                     UserFile f = NewUserFile(fi);
 
                     // Only the names FileEncoder gives: "a.mp4" or "a_720p.mp4" for a.xesc, not "a2.mp4".
-                    string baseName = fi.Name.Substring(0, fi.Name.LastIndexOf('.'));
-                    var mfs = Array.FindAll(Directory.GetFiles(dir, baseName + "*.mp4"), mf => Regex.IsMatch(Path.GetFileName(mf), "^" + Regex.Escape(baseName) + @"(_\d+p)?\.mp4$", RegexOptions.IgnoreCase));
+                    var mfs = FileEncoder.GetOutFiles(dir, fi.Name.Substring(0, fi.Name.LastIndexOf('.')), "mp4");
                     foreach (var mf in mfs)
                     {
                         FileInfo finf = new FileInfo(mf);

@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.IO;
-using System.Text.RegularExpressions;
 using System.Xml.XPath;
 using MicroVideo;
 
@@ -130,13 +129,9 @@ namespace MicroVideo.EncoderControl
                     // clip.avi gives clip.mp4 and clip_720p.mp4, but not clip2.avi. A name without
                     // a dot throws here, the catch swallows it, and IsDeleted stays unset.
                     string fileName = this.UserFile.FileName.Substring(0, this.UserFile.FileName.LastIndexOf('.'));
-                    string pattern = string.Format("{0}*.*", fileName);
-                    foreach (string file in Directory.GetFiles(this.UserFile.FileDirectory, pattern))
+                    foreach (string file in FileEncoder.GetOutFiles(this.UserFile.FileDirectory, fileName, "*"))
                     {
-                        if (Regex.IsMatch(Path.GetFileName(file), "^" + Regex.Escape(fileName) + @"(_\d+p)?\.[^.]+$", RegexOptions.IgnoreCase))
-                        {
-                            File.Delete(file);
-                        }
+                        File.Delete(file);
                     }
                     // The owning collection removes the file when IsDeleted turns true.
                     UserFile.IsDeleted = true;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.Expression.Encoder;
 using Microsoft.Expression.Encoder.Profiles;
@@ -51,6 +52,18 @@ namespace MicroVideo.EncoderControl
         public FileEncoder(UserFile file)
         {
             _file = file;
+        }
+
+        /// <summary>
+        /// The files in dir named as OutFile names them for a source named baseName plus an
+        /// extension: baseName alone or followed by "_size", with the given extension ("*" for
+        /// any). Example: lesson1 and "mp4" give lesson1.mp4 and lesson1_720p.mp4, but not
+        /// lesson10.mp4.
+        /// </summary>
+        public static string[] GetOutFiles(string dir, string baseName, string extension)
+        {
+            Regex outName = new Regex("^" + Regex.Escape(baseName) + @"(_\d+p)?\." + Regex.Escape(extension).Replace(@"\*", "[^.]+") + "$", RegexOptions.IgnoreCase);
+            return Array.FindAll(Directory.GetFiles(dir, baseName + "*." + extension), f => outName.IsMatch(Path.GetFileName(f)));
         }
         
         /// <summary>
