@@ -618,15 +618,15 @@ namespace MicroVideo
                             if (qFile.QuestionID <= 0)
                             {
 
-                                ZalneNix.ServiceReferenceMv.Course_ResourceLearn_Question_Insert course_OConResourceLearn_Question_Insert = new ZalneNix.ServiceReferenceMv.Course_ResourceLearn_Question_Insert();
-                                course_OConResourceLearn_Question_Insert.ResLearnId = View_Course_ResourceLearn_Current.ResLearnId;
-                                course_OConResourceLearn_Question_Insert.UserId = ThisGlobal.UserProFile.UserId;
-                                course_OConResourceLearn_Question_Insert.Answer = qFile.Answer;
+                                ZalneNix.ServiceReferenceMv.Course_ResourceLearn_Question_Insert course_ResourceLearn_Question_Insert = new ZalneNix.ServiceReferenceMv.Course_ResourceLearn_Question_Insert();
+                                course_ResourceLearn_Question_Insert.ResLearnId = View_Course_ResourceLearn_Current.ResLearnId;
+                                course_ResourceLearn_Question_Insert.UserId = ThisGlobal.UserProFile.UserId;
+                                course_ResourceLearn_Question_Insert.Answer = qFile.Answer;
                                 // Each file store below has its own empty catch, so a missing or
                                 // unreadable file skips only that column. Only a failure of this
                                 // call or of the scope reaches the outer catch, ending the loop
                                 // with false.
-                                long questionId = ThisGlobal.WcfClient.UploadQuestionLearn(course_OConResourceLearn_Question_Insert);
+                                long questionId = ThisGlobal.WcfClient.UploadQuestionLearn(course_ResourceLearn_Question_Insert);
                                 // Kept, so a second upload after a failure updates this question
                                 // instead of inserting it again.
                                 qFile.QuestionID = questionId;
@@ -668,12 +668,12 @@ namespace MicroVideo
                             }
                             else
                             {
-                                ZalneNix.ServiceReferenceMv.Course_ResourceLearn_Question_Insert course_OConResourceLearn_Question_Insert = new ZalneNix.ServiceReferenceMv.Course_ResourceLearn_Question_Insert();
-                                course_OConResourceLearn_Question_Insert.QuestionID = qFile.QuestionID;
-                                course_OConResourceLearn_Question_Insert.ResLearnId = View_Course_ResourceLearn_Current.ResLearnId;
-                                course_OConResourceLearn_Question_Insert.UserId = ThisGlobal.UserProFile.UserId;
-                                course_OConResourceLearn_Question_Insert.Answer = qFile.Answer;
-                                ThisGlobal.WcfClient.UploadQuestionLearn(course_OConResourceLearn_Question_Insert);
+                                ZalneNix.ServiceReferenceMv.Course_ResourceLearn_Question_Insert course_ResourceLearn_Question_Insert = new ZalneNix.ServiceReferenceMv.Course_ResourceLearn_Question_Insert();
+                                course_ResourceLearn_Question_Insert.QuestionID = qFile.QuestionID;
+                                course_ResourceLearn_Question_Insert.ResLearnId = View_Course_ResourceLearn_Current.ResLearnId;
+                                course_ResourceLearn_Question_Insert.UserId = ThisGlobal.UserProFile.UserId;
+                                course_ResourceLearn_Question_Insert.Answer = qFile.Answer;
+                                ThisGlobal.WcfClient.UploadQuestionLearn(course_ResourceLearn_Question_Insert);
 
                                 long questionId = qFile.QuestionID;
                                 try

@@ -92,11 +92,11 @@ namespace MicroVideo
                 // The license is set before any Aspose.Words work in this method.
                 Aspose.Words.License license = new Aspose.Words.License();
                 license.SetLicense("Aspose.Total.lic");
-                Lanvorio.Office.SplitQuestion sweep = new Lanvorio.Office.SplitQuestion();
+                Lanvorio.Office.SplitQuestion splitQuestion = new Lanvorio.Office.SplitQuestion();
                 // ProcessPercent fires on the worker thread. ReportProgress hands the value to the
                 // ProgressChanged handler on the UI thread, where it goes into a bar ranging from
                 // 0 to 100.
-                sweep.ProcessPercent += delegate(Object sender, Lanvorio.Office.PercentArg ee)
+                splitQuestion.ProcessPercent += delegate(Object sender, Lanvorio.Office.PercentArg ee)
                 {
                     w.ReportProgress(ee.Percent);
                 };
@@ -106,7 +106,7 @@ namespace MicroVideo
                     // Execute writes the split files with the "f" prefix and returns how many
                     // questions it produced. The loop runs from 1 to count inclusive to match that
                     // numbering.
-                    int count = sweep.Execute(fileDetails, "f", tempDir);
+                    int count = splitQuestion.Execute(fileDetails, "f", tempDir);
                     for (int i = 1; i < count + 1; i++)
                     {
                         // Prefix for the files of question i: "f" plus a three-digit index and an

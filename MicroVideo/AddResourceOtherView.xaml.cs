@@ -113,9 +113,9 @@ namespace MicroVideo
                     Interlocked.Increment(ref Offset);
                 }
 
-                int perste = (int)((float)(READ_BUFFER_LEN * Offset) / (float)fs.Length * 100.0f);
-                if (perste > 100) perste = 100;
-                w.ReportProgress(perste);
+                int percentage = (int)((float)(READ_BUFFER_LEN * Offset) / (float)fs.Length * 100.0f);
+                if (percentage > 100) percentage = 100;
+                w.ReportProgress(percentage);
                 while (Paused && !w.CancellationPending)
                 {
                     Thread.Sleep(100);

@@ -441,11 +441,11 @@ WHERE      (ResourceId = {0})", ResourceId);
             AppSettings settings = new AppSettings();
             string domain = settings.Domain;
 
-            ZalneNix.LoginInfoSettings dmLog = new ZalneNix.LoginInfoSettings();
-            dmLog.Read();
-            if (!string.IsNullOrEmpty(dmLog.Domain))
+            ZalneNix.LoginInfoSettings loginInfo = new ZalneNix.LoginInfoSettings();
+            loginInfo.Read();
+            if (!string.IsNullOrEmpty(loginInfo.Domain))
             {
-                domain = dmLog.Domain;
+                domain = loginInfo.Domain;
             }
 
             serverDns = string.Format(@"http://{0}/",domain);

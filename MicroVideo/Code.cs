@@ -113,16 +113,16 @@ namespace MicroVideo
 
         private void OnStopCapture(CaptureEventArgs e)
         {
-            EventHandler<CaptureEventArgs> status = StopCapture;
-            if (status != null)
-                status(this, e);
+            EventHandler<CaptureEventArgs> handler = StopCapture;
+            if (handler != null)
+                handler(this, e);
         }
 
         private void OnStopFfmpeg(EventArgs e)
         {
-            EventHandler<EventArgs> status = StopFfmpeg;
-            if (status != null)
-                status(this, e);
+            EventHandler<EventArgs> handler = StopFfmpeg;
+            if (handler != null)
+                handler(this, e);
         }
 
         public ObservableCollection<EncoderDevice> AudioDevices             // 可用于屏幕录像时录制声音源集合

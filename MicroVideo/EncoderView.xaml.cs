@@ -83,10 +83,10 @@ namespace MicroVideo
             var hostView = System.Windows.Media.VisualTreeHelper.GetChild(this.svFiles, 0) as FrameworkElement; //并不是ScrollView的Template的直接孩子  
             if (hostView != null)
             {
-                var smb = hostView.FindName("VerticalScrollBar") as ScrollBar;
-                if (smb != null)
+                var scrollBar = hostView.FindName("VerticalScrollBar") as ScrollBar;
+                if (scrollBar != null)
                 {
-                    var border = (FrameworkElement)System.Windows.Media.VisualTreeHelper.GetChild(smb, 0);
+                    var border = (FrameworkElement)System.Windows.Media.VisualTreeHelper.GetChild(scrollBar, 0);
                     var thumb = border.FindName("VerticalThumb") as Thumb;
                     thumb.CancelDrag();
                 }

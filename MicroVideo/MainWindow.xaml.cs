@@ -116,11 +116,11 @@ namespace MicroVideo
             customW = 800;
             customH = 600;
 
-            AppSettings as1 = new AppSettings();
+            AppSettings appSetting = new AppSettings();
 
             bool IsMicrosoftEncoder = false;
             // Only the exact string "1" selects the Microsoft encoder.
-            if (as1.IsMicrosoftEncoder == "1") IsMicrosoftEncoder = true;
+            if (appSetting.IsMicrosoftEncoder == "1") IsMicrosoftEncoder = true;
 
             
             screenData = new ScreenData(IsMicrosoftEncoder);
@@ -141,19 +141,19 @@ namespace MicroVideo
             {
                 string keyName = @"SOFTWARE\Zenvezo\MicroVideo";//写入注册表位置
                  
-                RegistryKey either = Registry.LocalMachine;//RegistryKey根节点可有可无
-                either = either.OpenSubKey(keyName); // 只读打开，如果不存在返回null
+                RegistryKey regeditKey = Registry.LocalMachine;//RegistryKey根节点可有可无
+                regeditKey = regeditKey.OpenSubKey(keyName); // 只读打开，如果不存在返回null
 
-                if (either == null)
+                if (regeditKey == null)
                 {
-                    either = Registry.LocalMachine;
-                    either.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree).Close();
+                    regeditKey = Registry.LocalMachine;
+                    regeditKey.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree).Close();
                 }
                 else
                 {
                     // string.Format turns a missing value into an empty string instead of null.
-                    mydir = string.Format("{0}", either.GetValue("OutputPath"));
-                    either.Close();
+                    mydir = string.Format("{0}", regeditKey.GetValue("OutputPath"));
+                    regeditKey.Close();
                 }
             }
             catch (Exception Ecp)
@@ -166,10 +166,10 @@ namespace MicroVideo
             // it when the registry could not be written.
             if (string.IsNullOrEmpty(mydir))
             {
-                mydir = as1.OutputPath;
+                mydir = appSetting.OutputPath;
             }
             screenData.OutputPath = mydir;
-            screenData.MediaName = as1.MediaName;
+            screenData.MediaName = appSetting.MediaName;
             screenData.DrawTypeTool = DrawType.none;
             screenData.DrawColorTool = DrawColor.red;
             screenData.Opacity = 1.0;
@@ -187,7 +187,7 @@ namespace MicroVideo
             }
 
             // Accepts "1" or "true" in any case. Any other value disables the automatic check.
-            if (as1.IsAutoCheckUpdate == "1" || as1.IsAutoCheckUpdate.ToLower() == "true")
+            if (appSetting.IsAutoCheckUpdate == "1" || appSetting.IsAutoCheckUpdate.ToLower() == "true")
             {
                 checkUpdaterTimer.IsEnabled = true;
             }
@@ -270,28 +270,28 @@ namespace MicroVideo
                 {
                     string keyName = @"SOFTWARE\Zenvezo\MicroVideo";//写入注册表位置
                  
-                    RegistryKey either = Registry.LocalMachine;//RegistryKey根节点可有可无
-                    either = either.OpenSubKey(keyName, true); // 可写打开， 如果不存在返回null
+                    RegistryKey regeditKey = Registry.LocalMachine;//RegistryKey根节点可有可无
+                    regeditKey = regeditKey.OpenSubKey(keyName, true); // 可写打开， 如果不存在返回null
 
-                    if (either == null)
+                    if (regeditKey == null)
                     {
-                        either = Registry.LocalMachine;
-                        either.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree).Close();
+                        regeditKey = Registry.LocalMachine;
+                        regeditKey.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree).Close();
                         // The key is opened again as writable because the result of CreateSubKey
                         // is closed.
-                        either = either.OpenSubKey(keyName, true); // 可写打开
+                        regeditKey = regeditKey.OpenSubKey(keyName, true); // 可写打开
                     }
-                    either.SetValue("OutputPath", dir.SelectedPath);
-                    either.Close();
+                    regeditKey.SetValue("OutputPath", dir.SelectedPath);
+                    regeditKey.Close();
                 }
                 catch (Exception Ecp)
                 {
                     System.Windows.MessageBox.Show(Ecp.Message, "出错", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
-                AppSettings as1 = new AppSettings();
-                as1.OutputPath = dir.SelectedPath;
-                as1.Save();
+                AppSettings appSetting = new AppSettings();
+                appSetting.OutputPath = dir.SelectedPath;
+                appSetting.Save();
             }
         }
 
@@ -451,14 +451,14 @@ namespace MicroVideo
             this.Hide();
             e.Cancel = true;
 
-            AppSettings as1 = new AppSettings();
-            if (as1.IsShowTrayIconMessage == "1")
+            AppSettings appSetting = new AppSettings();
+            if (appSetting.IsShowTrayIconMessage == "1")
             {
                 if (System.Windows.MessageBox.Show("程序已经最小化到任务栏右下角的托盘中了！\n\t\n\t下次继续提醒吗？", "信息", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                 {
                     // "0" turns this reminder off for later closes.
-                    as1.IsShowTrayIconMessage = "0";
-                    as1.Save();
+                    appSetting.IsShowTrayIconMessage = "0";
+                    appSetting.Save();
                 }
             }
         }

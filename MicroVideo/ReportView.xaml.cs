@@ -377,9 +377,9 @@ WHERE (ReportID = N'{0}')", reportID.Replace("'", "''"));
                     AddInUtility.AddMessageHeader();
 
                     // 数据
-                    Stream stream_Proect = System.Windows.Application.GetResourceStream(new Uri("/Doc/twk证明模板.docx", System.UriKind.Relative)).Stream;
-                    Document doc = new Document(stream_Proect);
-                    stream_Proect.Close();
+                    Stream templateStream = System.Windows.Application.GetResourceStream(new Uri("/Doc/twk证明模板.docx", System.UriKind.Relative)).Stream;
+                    Document doc = new Document(templateStream);
+                    templateStream.Close();
                     doc.MailMerge.FieldMergingCallback = new HandleMergeFieldInsertDocument();
 
                     #region 1. 生成佐证文档编号

@@ -325,25 +325,25 @@ WHERE      (ResourceOtherId = {0})";
                     {
                         string url = m.Groups["url"].Value;
 
-                        long serverFile = 0;
+                        long rid = 0;
 
                         //有 / 才是連結
                         if (url.LastIndexOf('/') > 0)
                         {
                             if (url.IndexOf("Twk_AddIn_Play") > 0)
                             {
-                                long.TryParse(url.Substring(url.LastIndexOf('/') + 1), out serverFile);
-                                if (serverFile > 0)
+                                long.TryParse(url.Substring(url.LastIndexOf('/') + 1), out rid);
+                                if (rid > 0)
                                 {
-                                    result.Add(new LearnResource() { Lb = 0, Id = serverFile });
+                                    result.Add(new LearnResource() { Lb = 0, Id = rid });
                                 }
                             }
                             else if (url.IndexOf("Twk_AddIn_ShowOther") > 0)
                             {
-                                long.TryParse(url.Substring(url.LastIndexOf('/') + 1), out serverFile);
-                                if (serverFile > 0)
+                                long.TryParse(url.Substring(url.LastIndexOf('/') + 1), out rid);
+                                if (rid > 0)
                                 {
-                                    result.Add(new LearnResource() { Lb = 1, Id = serverFile });
+                                    result.Add(new LearnResource() { Lb = 1, Id = rid });
                                 }
                             }
                         }

@@ -13,19 +13,19 @@ namespace MicroVideo.EncoderControl
     {
         public new void Add(MediaFile item)
         {
-            bool exits = false;
+            bool exists = false;
             int i = 0;
             foreach (MediaFile file  in this.Items)
             {
                 if (file.FileName == item.FileName)
                 {
-                    exits = true;
+                    exists = true;
                     break;
                 }
                 i++;
             }
 
-            if (!exits)
+            if (!exists)
             {
                 item.PropertyChanged += new PropertyChangedEventHandler(item_PropertyChanged);
                 base.Add(item);

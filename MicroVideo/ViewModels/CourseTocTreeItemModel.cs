@@ -267,7 +267,7 @@ namespace MicroVideo.ViewModels
                         int pid = pcourseToc.TocId;
                         // Counts the comma-separated parts of the parent's TocPath: "3,7,12" gives
                         // 3. A null TocPath throws here, outside the try.
-                        int deph = pcourseToc.TocPath.Split(',').Length;
+                        int parentDepth = pcourseToc.TocPath.Split(',').Length;
                         if (ThisGlobal.WcfClient != null)
                         {
                             try
@@ -281,7 +281,7 @@ namespace MicroVideo.ViewModels
                                         // The children are one level below the parent's part
                                         // count. At the depth limit each child is marked childless.
                                         // It then gets no placeholder and never loads further.
-                                        if (depth > 0 && deph + 1 >= depth)
+                                        if (depth > 0 && parentDepth + 1 >= depth)
                                         {
                                             course_toc.Kid = false;
                                         }
