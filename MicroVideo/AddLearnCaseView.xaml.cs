@@ -475,7 +475,6 @@ namespace MicroVideo
 
                             strBodyHtml = mConver.TopicsHtml;
                             strDoc = mConver.DocHtml;
-                           IList<Lanvorio.Office.LearnResource> list = mConver.Resources;
                         }
                         catch (Exception ex2)
                         {

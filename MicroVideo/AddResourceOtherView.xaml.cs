@@ -113,7 +113,7 @@ namespace MicroVideo
                     Interlocked.Increment(ref Offset);
                 }
 
-                int percentage = (int)((float)(READ_BUFFER_LEN * Offset) / (float)fs.Length * 100.0f);
+                int percentage = (int)((float)(READ_BUFFER_LEN * Offset) / fs.Length * 100.0f);
                 if (percentage > 100) percentage = 100;
                 w.ReportProgress(percentage);
                 while (Paused && !w.CancellationPending)

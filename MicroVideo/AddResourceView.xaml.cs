@@ -215,7 +215,7 @@ namespace MicroVideo
                     Interlocked.Increment(ref Offset);
                 }
 
-                int percentage = (int)((float)(READ_BUFFER_LEN * Offset) / (float)fs.Length * 100);
+                int percentage = (int)((float)(READ_BUFFER_LEN * Offset) / fs.Length * 100);
                 if (percentage > 100)
                     percentage = 100;
                 w.ReportProgress(percentage);

@@ -60,7 +60,6 @@ namespace MicroVideo
 
         private void CreateTocTree()
         {
-            var app = System.Windows.Application.Current;
             if (ThisGlobal.WcfClient != null)
             {
                 try
@@ -141,7 +140,6 @@ namespace MicroVideo
 
         private void tocTree_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var app = System.Windows.Application.Current;
             if (tocTree.SelectedItem == null)
                 return;
 

@@ -85,7 +85,6 @@ namespace MicroVideo
         void timer_Tick(object sender, EventArgs e)
         {
             timer.IsEnabled = false;
-            App app = App.Current as App;
             if (ThisGlobal.UserProFile == null)
             {
                 this.Dispatcher.BeginInvoke(new System.Action(() =>
@@ -362,8 +361,6 @@ namespace MicroVideo
         /// </summary>
         private void login_LoginAccount(object sender, LoginEventArgs e)
         {
-            AppSettings setting = new AppSettings();
-            DESEncrypt enc = new DESEncrypt();
             this.Dispatcher.BeginInvoke(new System.Action(() =>
             {
                 App app = App.Current as App;
@@ -401,7 +398,6 @@ namespace MicroVideo
         {
             timer.IsEnabled = true;
 
-            App app = App.Current as App;
             ThisGlobal.UserProFile = null;
         }
 

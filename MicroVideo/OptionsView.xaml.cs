@@ -40,7 +40,7 @@ namespace MicroVideo
                     regeditKey.Close();
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             { }
             if (string.IsNullOrEmpty(outPutPath))
             {

@@ -77,7 +77,7 @@ namespace MicroVideo
                 {
                     try
                     {
-                        String filePath = saveFileDialogPDF.FileName.ToString(); //获得文件路径
+                        String filePath = saveFileDialogPDF.FileName; //获得文件路径
 
                         // 从服务器读取 PDF 文件
                         byte[] bytes = null;
@@ -90,7 +90,7 @@ namespace MicroVideo
 
                         if (!string.IsNullOrEmpty(e_Message))
                         {
-                            MessageBoxResult result = MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                            MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                             return;
                         }
 
@@ -106,12 +106,12 @@ namespace MicroVideo
 
                         catch (Exception ex1)
                         {
-                            MessageBoxResult result = MessageBox.Show(ex1.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                            MessageBox.Show(ex1.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                         }
                     }
                     catch (Exception ex0)
                     {
-                        MessageBoxResult result = MessageBox.Show(ex0.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                        MessageBox.Show(ex0.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
             }
@@ -143,7 +143,7 @@ WHERE (ReportID = N'{0}')", Convert.ToString(button.Tag).Replace("'", "''"));
                             DataSet ds = ThisGlobal.WcfClient.GetDataSet(out e_Message, des.EncryptString(sqlStr));
                             if (!string.IsNullOrEmpty(e_Message))
                             {
-                                MessageBoxResult result = MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                                MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                                 return;
                             }
                             LoadReportResources();
@@ -188,7 +188,7 @@ SELECT @LimitCount AS LimiCount, @Gs AS Gs, YEAR(GETDATE()) as [Year]", ThisGlob
                     DataSet ds1 = ThisGlobal.WcfClient.GetDataSet(out e_Message, des.EncryptString(sqlStr));
                     if (!string.IsNullOrEmpty(e_Message))
                     {
-                        MessageBoxResult result = MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                        MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                         btnCreate.IsEnabled = true;
                         return;
                     }
@@ -198,7 +198,7 @@ SELECT @LimitCount AS LimiCount, @Gs AS Gs, YEAR(GETDATE()) as [Year]", ThisGlob
 
                     if (gs1 >= limitCount1)
                     {
-                        MessageBoxResult result = MessageBox.Show(string.Format("{1} 年最多可以创建 {0} 个文档！", limitCount1, ds1.Tables[0].Rows[0]["Year"]), "信息", MessageBoxButton.OK, MessageBoxImage.Information);
+                        MessageBox.Show(string.Format("{1} 年最多可以创建 {0} 个文档！", limitCount1, ds1.Tables[0].Rows[0]["Year"]), "信息", MessageBoxButton.OK, MessageBoxImage.Information);
                         btnCreate.IsEnabled = true;
                         return;
                     }
@@ -295,7 +295,7 @@ DELETE FROM Report_Data
 WHERE (ReportID = N'{0}')", reportID.Replace("'", "''"));
                             ThisGlobal.WcfClient.GetDataSet(out e_Message, des.EncryptString(sqlStr));
 
-                            MessageBoxResult result = MessageBox.Show(e_data1.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                            MessageBox.Show(e_data1.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                             textMessage.Visibility = Visibility.Hidden;
                             ProgressBar1.Visibility = Visibility.Hidden;
                             btnCreate.IsEnabled = true;
@@ -328,7 +328,7 @@ DELETE FROM Report_Data
 WHERE (ReportID = N'{0}')", reportID.Replace("'", "''"));
                             ThisGlobal.WcfClient.GetDataSet(out e_Message, des.EncryptString(sqlStr));
 
-                            MessageBoxResult result = MessageBox.Show(e_data2.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                            MessageBox.Show(e_data2.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                             textMessage.Visibility = Visibility.Hidden;
                             ProgressBar1.Visibility = Visibility.Hidden;
                             btnCreate.IsEnabled = true;
@@ -348,14 +348,14 @@ WHERE (ReportID = N'{0}')", reportID.Replace("'", "''"));
                 LoadReportResources();
                 textMessage.Visibility = Visibility.Hidden;
                 ProgressBar1.Visibility = Visibility.Hidden;
-                MessageBoxResult result1 = MessageBox.Show("新的佐证文档已经创建完成，你可以下载打印了！", "信息", MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show("新的佐证文档已经创建完成，你可以下载打印了！", "信息", MessageBoxButton.OK, MessageBoxImage.Information);
                 btnCreate.IsEnabled = true;
 
             }
             catch (Exception ex0)
             {
                 btnCreate.IsEnabled = true;
-                MessageBoxResult result0 = MessageBox.Show(ex0.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex0.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -388,7 +388,7 @@ WHERE (ReportID = N'{0}')", reportID.Replace("'", "''"));
 
                     if (!string.IsNullOrEmpty(e_Message))
                     {
-                        MessageBoxResult result = MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                        MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                         return exit_flag;
                     }
 
@@ -405,7 +405,7 @@ VALUES (N'{0}', {1})", reportID.Replace("'", "''"), ThisGlobal.UserProFile.UserI
                     ThisGlobal.WcfClient.GetDataSet(out e_Message, des.EncryptString(sqlStr1));
                     if (!string.IsNullOrEmpty(e_Message))
                     {
-                        MessageBoxResult result = MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                        MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                         return exit_flag;
                     }
 
@@ -431,7 +431,7 @@ WHERE (SchoolKey = N'{2}')
                     ds = ThisGlobal.WcfClient.GetDataSet(out e_Message, des.EncryptString(sqlStr));
                     if (!string.IsNullOrEmpty(e_Message))
                     {
-                        MessageBoxResult result = MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                        MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                         return exit_flag;
                     }
 
@@ -534,7 +534,7 @@ WHERE (SchoolKey = N'{2}')
 
             catch (Exception ex0)
             {
-                MessageBoxResult result = MessageBox.Show(ex0.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex0.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
             return exit_flag;
@@ -567,7 +567,7 @@ WHERE (UserId = {0})", ThisGlobal.UserProFile.UserId);
                     DataSet ds = ThisGlobal.WcfClient.GetDataSet(out e_Message, des.EncryptString(sqlStr));
                     if (!string.IsNullOrEmpty(e_Message))
                     {
-                        MessageBoxResult result = MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                        MessageBox.Show(e_Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
                         return;
                     }
 
@@ -589,7 +589,7 @@ WHERE (UserId = {0})", ThisGlobal.UserProFile.UserId);
             }
             catch (Exception ex0)
             {
-                MessageBoxResult result = MessageBox.Show(ex0.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(ex0.Message, "错误", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -148,7 +148,7 @@ namespace MicroVideo
                     if (!string.IsNullOrEmpty(appPath))
                     {
                         this.Hide();
-                        Process process = System.Diagnostics.Process.Start(appPath);
+                        System.Diagnostics.Process.Start(appPath);
 
                         Assembly curAssemblyEntry = Assembly.GetEntryAssembly();
                         string appName = curAssemblyEntry.ManifestModule.Name.Substring(0, curAssemblyEntry.ManifestModule.Name.LastIndexOf('.'));

@@ -31,7 +31,6 @@ namespace MicroVideo
         public UploadsView()
         {
             InitializeComponent();
-            var app = Application.Current;
      
             myWcfClient = ThisGlobal.WcfClient;
             myUserProFile = ThisGlobal.UserProFile;
@@ -468,7 +467,6 @@ WHERE      (ResourceOtherId = {0})", currentItem.ResourceOtherId);
                             return;
                         }
 
-                        long resLearnId = currentItem.ResLearnId;
                         LearnShow(currentItem);
 
                     }
@@ -481,7 +479,6 @@ WHERE      (ResourceOtherId = {0})", currentItem.ResourceOtherId);
                             return;
                         }
 
-                        long ResourceOtherId = currentItem.ResourceOtherId;
                         ResourceOtherShow(currentItem);
 
                     }

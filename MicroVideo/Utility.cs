@@ -134,8 +134,6 @@ WHERE      (ResourceOtherId = {0})";
                                              Regex urlRegex = new Regex(_img_pattern);
                                              Match mm = urlRegex.Match(normal);
 
-                                             string src = mm.Groups["src"].Value;
-
                                              return mm.Value;
                                          }
                                          return normal;
@@ -171,9 +169,7 @@ WHERE      (ResourceOtherId = {0})";
         //StringToBytes轉回Bitmap格式 
         public static Bitmap CreateBase64StrToImage(string base64string)
         {
-            string _strBitmap = base64string;
-            byte[] bmpBytes = new Byte[_strBitmap.Length];
-            using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(FixBase64ForImage(_strBitmap))))
+            using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(FixBase64ForImage(base64string))))
             using (System.Drawing.Image image = Bitmap.FromStream(ms))
             {
                 return new Bitmap(image);

@@ -118,7 +118,6 @@ namespace MicroVideo.EncoderControl
                     // The removal runs inside this file's own PropertyChanged callback. RemoveItem
                     // detaches the handler as part of it.
                     this.Remove(file);
-                    file = null;
                 }
             }
             else if (e.PropertyName == "IsSelect")

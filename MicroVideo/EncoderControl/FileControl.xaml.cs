@@ -149,7 +149,6 @@ namespace MicroVideo.EncoderControl
             play.Play(this.UserFile.FullFileName);
             // ShowDialog blocks until the player window closes.
             play.ShowDialog();
-            play = null;
         }
     }
 }

@@ -68,7 +68,6 @@ namespace MicroVideo.EncoderControl
                     // The removal runs inside this file's own PropertyChanged callback. RemoveItem
                     // detaches the handler first.
                     this.Remove(file);
-                    file = null;
                 }
             }
         }

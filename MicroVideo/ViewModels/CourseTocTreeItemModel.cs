@@ -65,7 +65,6 @@ namespace MicroVideo.ViewModels
             get
             {
                 string str = "";
-                var app = Application.Current;
                 if (Current != null)
                 {
                     var course = Current as ServiceReferenceMv.View_Course;
@@ -91,7 +90,6 @@ namespace MicroVideo.ViewModels
             get
             {
                 string url = "/MicroVideo;component/Images/Tree/collapsed.png";
-                var app = Application.Current;
                 if (Current != null)
                 {
                     var courseToc = Current as ServiceReferenceMv.Course_Toc;
@@ -128,7 +126,6 @@ namespace MicroVideo.ViewModels
 
         public static List<CourseTocTreeItemModel> Create()
         {
-            var app = Application.Current;
             CourseTocTreeItemModel item = new CourseTocTreeItemModel(null);
             _rootItem = item;
             // The null-wrapping constructor added the placeholder. It is cleared so the result
@@ -187,7 +184,6 @@ namespace MicroVideo.ViewModels
         /// </summary>
         private CourseTocTreeItemModel(object currentObject)
         {
-            var app = Application.Current;
             Current = currentObject;
             Children = new List<CourseTocTreeItemModel>();
             ServiceReferenceMv.Course_Toc courseToc = Current as ServiceReferenceMv.Course_Toc;
@@ -222,7 +218,6 @@ namespace MicroVideo.ViewModels
 
         void LoadChildren()
         {
-            var app = Application.Current;
             if (Current != null)
             {
                 ServiceReferenceMv.View_Course course = Current as ServiceReferenceMv.View_Course;

@@ -287,8 +287,6 @@ namespace Lanvorio.Office
                     // sub-document exports on its own.
                     subdoc.AppendChild(subdoc.ImportNode(section, true, ImportFormatMode.KeepSourceFormatting));
 
-                    var builder = new DocumentBuilder(subdoc);
-
                     var tempPath = Path.Combine(Path.GetTempPath(), "Doc");
                     if (!Directory.Exists(tempPath)) Directory.CreateDirectory(tempPath);
                     // The name combines the source file name, the run and the section index, e.g.
@@ -308,10 +306,9 @@ namespace Lanvorio.Office
                     else if (index == 0 || sectionCount > 1)
                     {
                         //增加页面内链接
-                        string geckoTop1 = @"";
                         // A section gets the id its heading's menu link (SelectParas) targets,
                         // para_0 for the first heading, also when that heading opens the document.
-                        body += String.Format("<div id=\"{0}_{1}\" class=\"toc_content\">{2}{3}</div>", mHyperBaseName, topicIdx, geckoTop1, GetHtmlBody(tempFile));
+                        body += String.Format("<div id=\"{0}_{1}\" class=\"toc_content\">{2}</div>", mHyperBaseName, topicIdx, GetHtmlBody(tempFile));
                     }
                     else
                     {
