@@ -178,7 +178,7 @@ namespace MicroVideo
             TextBox txtKey = sender as TextBox;
             // With Alt held, WPF reports the key as Key.System and the key itself in SystemKey.
             Key key = e.Key == Key.System ? e.SystemKey : e.Key;
-            // A lone modifier press, or a key outside 34..113, leaves the current text as it is.
+            // A lone modifier press, or a key outside D0..F24, leaves the current text as it is.
             // This means holding Ctrl first does not wipe the previous combination.
             if ( key != Key.LeftCtrl &&
                  key != Key.LeftAlt &&
@@ -186,7 +186,7 @@ namespace MicroVideo
                  key != Key.RightCtrl &&
                  key != Key.RightAlt &&
                  key != Key.RightShift &&
-                (int)key >= 34 && (int)key <= 113)
+                key >= Key.D0 && key <= Key.F24)
             {
                 // Cleared so each accepted press replaces the whole combination instead of
                 // appending to it.
