@@ -537,10 +537,10 @@ namespace ZalneNix
                 {
                     continue;
                 }
-                System.Object containerThatWeNeed = parentContainer.ItemContainerGenerator.ItemFromContainer(container);
-                if (containerThatWeNeed != null && containerThatWeNeed != System.Windows.DependencyProperty.UnsetValue)
+                System.Object item = parentContainer.ItemContainerGenerator.ItemFromContainer(container);
+                if (item != null && item != System.Windows.DependencyProperty.UnsetValue)
                 {
-                    return containerThatWeNeed;
+                    return item;
                 }
                 else
                 {

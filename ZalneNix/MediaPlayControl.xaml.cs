@@ -217,8 +217,8 @@ namespace ZalneNix
             dTimer.IsEnabled = true;
             // The slider value is in milliseconds. For example, 65432.7 truncates to 65432, which
             // seeks to 00:01:05.432.
-            int second = (int)timeSlider.Value;
-            TimeSpan t = new TimeSpan(0, 0, 0, 0, second);
+            int milliseconds = (int)timeSlider.Value;
+            TimeSpan t = new TimeSpan(0, 0, 0, 0, milliseconds);
             myMediaElement.Position = t;
 
         }
@@ -234,8 +234,8 @@ namespace ZalneNix
                 // state as it was.
                 bool isTimerEnable = dTimer.IsEnabled;
                 dTimer.IsEnabled = false;
-                int second = (int)timeSlider.Value;
-                TimeSpan t = new TimeSpan(0, 0, 0, 0, second);
+                int milliseconds = (int)timeSlider.Value;
+                TimeSpan t = new TimeSpan(0, 0, 0, 0, milliseconds);
                 myMediaElement.Position = t;
 
                 dTimer.IsEnabled = isTimerEnable;
@@ -460,7 +460,7 @@ namespace ZalneNix
         private void myMediaElement_MediaFailed(object sender, ExceptionRoutedEventArgs e)
         {
             // Its Domain builds the download link and is captured by the click handlers below.
-            AppSettings as1 = new AppSettings();
+            AppSettings appSetting = new AppSettings();
             if (e.ErrorException is System.IO.FileNotFoundException)         //文件在指定路径没有找到，或未安装MP4解码
             {
                 // Inlines are cleared first so repeated failures do not stack messages.
@@ -473,7 +473,7 @@ namespace ZalneNix
                 hl.Click += (linksender, arge) =>
                 {
                     // Opens the link with the system's default handler for http URLs.
-                    System.Diagnostics.Process.Start(string.Format("http://{0}/Home/Download", as1.Domain));
+                    System.Diagnostics.Process.Start(string.Format("http://{0}/Home/Download", appSetting.Domain));
                 };
                 myErrorMessage.Inlines.Add(hl);    
 
@@ -486,7 +486,7 @@ namespace ZalneNix
                 hl.Foreground = new SolidColorBrush(System.Windows.Media.Colors.LightSkyBlue);
                 hl.Click += (linksender, arge) =>
                 {
-                    System.Diagnostics.Process.Start(string.Format("http://{0}/Home/Download", as1.Domain));
+                    System.Diagnostics.Process.Start(string.Format("http://{0}/Home/Download", appSetting.Domain));
                 };
                 myErrorMessage.Inlines.Add(hl);   
 
@@ -498,7 +498,7 @@ namespace ZalneNix
                 hl.Foreground = new SolidColorBrush(System.Windows.Media.Colors.LightSkyBlue);
                 hl.Click += (linksender, arge) =>
                 {
-                    System.Diagnostics.Process.Start(string.Format("http://{0}/Home/Download", as1.Domain));
+                    System.Diagnostics.Process.Start(string.Format("http://{0}/Home/Download", appSetting.Domain));
                 };
                 myErrorMessage.Inlines.Add(hl);   
             }else if (e.ErrorException is InvalidWmpVersionException)        //如果安装的不是Windows Media Player 10版本
@@ -509,7 +509,7 @@ namespace ZalneNix
                 hl.Foreground = new SolidColorBrush(System.Windows.Media.Colors.LightSkyBlue);
                 hl.Click += (linksender, arge) =>
                 {
-                    System.Diagnostics.Process.Start(string.Format("http://{0}/Home/Download", as1.Domain));
+                    System.Diagnostics.Process.Start(string.Format("http://{0}/Home/Download", appSetting.Domain));
                 };
                 myErrorMessage.Inlines.Add(hl);   
             }
