@@ -45,7 +45,7 @@ namespace ZalneNix
             {
                 // The message header added inside this scope goes only on calls started inside it,
                 // so the Begin call has to stay within the using block.
-                using (OperationContextScope scope = new OperationContextScope((IContextChannel)ThisGlobal.WcfClient.InnerChannel))
+                using (OperationContextScope scope = new OperationContextScope(ThisGlobal.WcfClient.InnerChannel))
                 {
                     AddInUtility.AddMessageHeader();
                     ThisGlobal.WcfClient.BeginGetMyLearnCaseCourses(ThisGlobal.UserProFile.UserId,
@@ -83,7 +83,7 @@ namespace ZalneNix
                      , null);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -369,7 +369,7 @@ namespace ZalneNix
                     this.MPlay.Visibility = System.Windows.Visibility.Visible;
                     this.OtherWebBrowser.Visibility = System.Windows.Visibility.Hidden;
 
-                    using (OperationContextScope scope = new OperationContextScope((IContextChannel)ThisGlobal.WcfClient.InnerChannel))
+                    using (OperationContextScope scope = new OperationContextScope(ThisGlobal.WcfClient.InnerChannel))
                     {
                         AddInUtility.AddMessageHeader();
                         ThisGlobal.WcfClient.BeginGetResourceMediaUrl(this.m_CurrentResource.ResourceId,
@@ -479,7 +479,7 @@ namespace ZalneNix
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -629,7 +629,7 @@ namespace ZalneNix
                     this.ResLb = 0;
 
                     using (OperationContextScope scope = new OperationContextScope(
-                       (IContextChannel)ThisGlobal.WcfClient.InnerChannel))
+                       ThisGlobal.WcfClient.InnerChannel))
                     {
                         AddInUtility.AddMessageHeader();
                         ThisGlobal.WcfClient.BeginGetResource_SearchABCD(id, userId, searchText, appraisalResult, pageSize, page,
@@ -699,7 +699,7 @@ namespace ZalneNix
                 {
                     //他的基础学案
                     this.ResLb = 1;
-                    using (OperationContextScope scope = new OperationContextScope((IContextChannel)ThisGlobal.WcfClient.InnerChannel))
+                    using (OperationContextScope scope = new OperationContextScope(ThisGlobal.WcfClient.InnerChannel))
                     {
                         AddInUtility.AddMessageHeader();
 
@@ -756,7 +756,7 @@ namespace ZalneNix
                                         }
                                     }));
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                 }
                             }
@@ -799,7 +799,7 @@ namespace ZalneNix
                 // "other" resources.
                 this.ResLb = 2;
 
-                using (OperationContextScope scope = new OperationContextScope((IContextChannel)ThisGlobal.WcfClient.InnerChannel))
+                using (OperationContextScope scope = new OperationContextScope(ThisGlobal.WcfClient.InnerChannel))
                 {
                     AddInUtility.AddMessageHeader();
                     ThisGlobal.WcfClient.BeginGetResourceOther_Search(id, userId, searchText, pageSize, page,
@@ -977,7 +977,7 @@ namespace ZalneNix
 
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -1111,7 +1111,7 @@ namespace ZalneNix
 
         private void txtSearch_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 GetResources(m_CurrentTocId, txtSearch.Text, m_appraisalResult, 30, 1, 0);
             }
